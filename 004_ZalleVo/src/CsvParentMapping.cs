@@ -1,0 +1,25 @@
+using System.Windows.Forms;
+using System.Data.SqlClient;
+
+using CsvHelper;
+using CsvHelper.Configuration;
+
+namespace ZalleVo
+{
+    public class CsvParentMapping
+    {
+        /// <summary>
+        /// One row of a delimited file linking a group number to a customer number.
+        /// </summary>
+        public class PunchoutMapping
+        {
+            /// <summary>
+            /// Header names must match the file's columns exactly.
+            /// </summary>
+            [CsvField(Name = "LmGroupNumber")]
+            public string LmGroupNumber { get; set; }
+            [CsvField(Name = "CustomerNumber")]
+            public string CustomerNumber { get; set; }
+        }
+    }
+}

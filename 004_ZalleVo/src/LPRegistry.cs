@@ -1,0 +1,58 @@
+using Microsoft.Win32;
+
+namespace ZalleVo
+{
+    public class LPRegistry {
+
+        /// <summary>
+        /// Stores the value as a string under HKLM\Software\LP, creating the key first if it is
+        /// absent.
+        /// </summary>
+        public static void Write(string p_sName, string p_sValue) {
+            //Opens the Software\\LP-keyet for write
+            var rk = Registry.LocalMachine.OpenSubKey(@"Software\\LP".ToString(), true);
+            try {
+                // CreateSubKey returns the key opened for writing, so the new key can take
+                // SetValue directly.
+                if(rk == null) {
+                    //If the key not exists, create it...
+                    rk = Registry.LocalMachine.CreateSubKey(@"Software\\LP".ToString());
+                }
+
+                //Saves the p_sValue for the p_sName value...
+                rk.SetValue(p_sName, p_sValue);
+            } finally {
+                //Closes the subkey...
+                rk.Close();
+                rk = null;
+            }
+        }
+
+        /// <summary>
+        /// Returns an empty string when the name is not set, because that is the default passed to
+        /// GetValue.
+        /// </summary>
+        public static string Read(string p_sName) {
+            //Opens the Software\\LP-keyet
+            var rk = Registry.LocalMachine.OpenSubKey(@"Software\\LP".ToString(), false);
+            try {
+                // A read also creates the key when it is missing, so the caller needs write access
+                // to HKLM even just to read.
+                if(rk == null) {
+                    //If the key not exists, create it...
+                    rk = Registry.LocalMachine.CreateSubKey(@"Software\\LP".ToString());
+                }
+
+                //Get the p_sValue for the p_sName value...
+                var v_sValue = (string) rk.GetValue(p_sName, "");
+                return v_sValue;
+            } finally {
+                //Closes the subkey...
+                rk.Close();
+                rk = null;
+            }
+        }
+
+
+    }
+}

@@ -1,0 +1,66 @@
+using Microsoft.Win32;
+
+namespace ZalleVo
+{
+	/// <summary>
+	/// Summary description for LP_Registry.
+	/// </summary>
+	public class LP_Registry
+	{
+		//
+		public	static void Write( string p_sSoftwareName , string p_sName , string p_sValue)
+		{
+			RegistryKey oRegKey;
+			//
+			string Path1 = @"Software\\" + p_sSoftwareName;
+            
+			oRegKey = Registry.LocalMachine.OpenSubKey(Path1, true);
+			try
+			{
+				if(oRegKey == null)
+				{
+					oRegKey = Registry.LocalMachine.CreateSubKey(Path1);
+				}
+				//
+				oRegKey.SetValue( p_sName , p_sValue);
+			}
+			finally
+			{
+				oRegKey.Close();
+				oRegKey = null;
+			}
+			//
+		}
+		//
+		//
+		//
+		public static string Read( string p_sSoftwareName , string p_sName ) 
+		{
+			RegistryKey oRegKey;
+			string retval; 
+			//
+			string Path1 = @"Software\\" + p_sSoftwareName;
+			//
+			oRegKey = Registry.LocalMachine.OpenSubKey( Path1, false);	
+			try
+			{
+				if(oRegKey==null)
+				{
+					oRegKey = Registry.LocalMachine.CreateSubKey(Path1);
+				}
+				//
+				retval = (string)oRegKey.GetValue( p_sName, "" );
+				//
+			}
+			finally
+			{
+				oRegKey.Close();
+				oRegKey = null;
+			}
+			//
+			return retval;
+		}
+		//
+
+	}
+}
