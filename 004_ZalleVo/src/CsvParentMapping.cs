@@ -3,6 +3,7 @@ using System.Data.SqlClient;
 
 using CsvHelper;
 using CsvHelper.Configuration;
+using CsvHelper.Configuration.Attributes;
 
 namespace ZalleVo
 {
@@ -16,9 +17,9 @@ namespace ZalleVo
             /// <summary>
             /// Header names must match the file's columns exactly.
             /// </summary>
-            [CsvField(Name = "LmGroupNumber")]
+            [Name("LmGroupNumber")]
             public string LmGroupNumber { get; set; }
-            [CsvField(Name = "CustomerNumber")]
+            [Name("CustomerNumber")]
             public string CustomerNumber { get; set; }
         }
     }

@@ -15,7 +15,6 @@ namespace ZalleVo
         public List<T> ReadCsvFile<T>(TextReader pSReader, string pNonStandardDelimiter) where T : class
         {
             var csv = new CsvReader(pSReader);
-            csv.Configuration.AttributeMapping<T>();
             if (pNonStandardDelimiter != null)
             {
                 csv.Configuration.Delimiter = pNonStandardDelimiter;
@@ -25,7 +24,7 @@ namespace ZalleVo
                 // ToList reads the whole file here, so parse errors surface inside this try.
                 return csv.GetRecords<T>().ToList();
             }
-            catch (CsvHelper.CsvReaderException e)
+            catch (CsvHelper.CsvHelperException e)
             {
                 // Rethrows as a plain Exception carrying only the message text.
                 throw new System.Exception("CsvReaderException " + e.Message);

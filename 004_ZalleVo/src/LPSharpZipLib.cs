@@ -7,7 +7,7 @@ using ICSharpCode.SharpZipLib.Zip.Compression;
 using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 using ICSharpCode.SharpZipLib.BZip2;
 using ICSharpCode.SharpZipLib.GZip;
-using ICSharpCode.SharpZipLib.Checksums;
+using ICSharpCode.SharpZipLib.Checksum;
 using ICSharpCode.SharpZipLib.Tar;
 using ZalleVo;
 
@@ -488,7 +488,7 @@ namespace ZalleVo
 				var vOutput = File.OpenWrite(pOut);
 				// The output stream is closed here by Compress itself; 4096 is passed as the block
 				// size argument.
-				BZip2.Compress(vInput, vOutput, 4096);
+				BZip2.Compress(vInput, vOutput, true, 4096);
 			} finally {
 				vInput.Close();
 				vInput = null;
@@ -501,7 +501,7 @@ namespace ZalleVo
 
 			try {
 				vOutput = File.OpenWrite(pOut);
-				BZip2.Decompress(vInput, vOutput);
+				BZip2.Decompress(vInput, vOutput, false);
 			} finally {
 				if(vOutput != null) {
 					vOutput.Flush();

@@ -15,11 +15,9 @@ using ICSharpCode.SharpZipLib.Zip;
 using Microsoft.VisualBasic;
 
 using ZalleVo.Extenters;
-using com.google.zxing.datamatrix;
 using MailBee;
 using MailBee.Mime;
 using MailBee.SmtpMail;
-using ZalleVo.Converter;
 
 
 namespace ZalleVo 
