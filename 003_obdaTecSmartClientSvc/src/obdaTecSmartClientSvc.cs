@@ -61,6 +61,7 @@ namespace obdaTecSmartClientSvc
 			// obdaTecSmartClientSvc
 			//
 			this.ServiceName = "obdaTecSmartClientSvc";
+			this.CanPauseAndContinue = true;
 			((System.ComponentModel.ISupportInitialize)this.Timer1).EndInit();
 		}
 
@@ -186,7 +187,7 @@ namespace obdaTecSmartClientSvc
 				// The success entry is logged only on the first good run after a failed one.
 				if (FErrorOnLastRun)
 				{
-					oLPSmartClient.Config.Log(null, dalvoNor.Constants.LogModtager.LogFil, "Dataudveksling udført uden fejl", EventLogEntryType.Information);
+					oLPSmartClient.Config.Log(null, dalvoNor.Constants.LogModtager.Lokal, "Dataudveksling udført uden fejl", EventLogEntryType.Information, "", dalvoNor.Constants.WebudvekslingRetning.Ingen, "");
 				}
 				FErrorOnLastRun = false;
 			}

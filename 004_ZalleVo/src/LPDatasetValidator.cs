@@ -53,12 +53,10 @@ namespace ZalleVo
 
 			// Open input document 
 			XmlTextReader aXmlTextReader = new XmlTextReader(g_InputFilename);
-			aXmlTextReader.XmlResolver = null;
 			try
 			{
 				// Create validating reader object
 				XmlValidatingReader aValidatingReader = new XmlValidatingReader(aXmlTextReader);
-				aValidatingReader.XmlResolver = null;
 				try
 				{
 					// Set validation handling handled by method below

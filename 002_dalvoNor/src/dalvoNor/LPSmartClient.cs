@@ -17,7 +17,7 @@ namespace dalvoNor
         protected dalvoNor.WebUdveksling.KlientDst.ConfigRow FCurrentUserConfig;
         protected LPSmartClientWebservice FSmartClientWebservice;
         protected dalvoNor.WebUdveksling.Til_KlientDst FTilKlientDst = null;
-        private long _deaktivateCounter = 0;
+        private static long _deaktivateCounter = 0;
 
         public LPSmartClient()
         {
@@ -366,7 +366,7 @@ namespace dalvoNor
                     if (FSmartClientWebservice.CheckForNyVersion())
                     {
                         FCfg.Log(null, Constants.LogModtager.App, "Ny version af obdaTecSmartClient overført. Opdatering startes", EventLogEntryType.Information, "", Constants.WebudvekslingRetning.Fra_LP, "Versionsopdatering");
-                        string fileName = "\"" + LPSmartClientWebservice.UpdateFilnavn() + "\"";
+                        string fileName = LPSmartClientWebservice.UpdateFilnavn();
                         Process.Start(fileName);
                         return;
                     }

@@ -136,7 +136,7 @@ namespace dalvoNor
                                 tempSmtp.Port = int.Parse(pUserConfig.Smtpport);
                                 tempSmtp.Subject = "Servicemeddelelse fra obdaTecSmartClient";
                                 tempSmtp.Body = pBesked;
-                                tempSmtp.AddRecipient(pUserConfig.ServiceMailTo, pUserConfig.ServiceMailTo, LPBasicSmtp.LPRecipient.LPTo);
+                                tempSmtp.AddRecipient(pUserConfig.ServiceMailTo, pUserConfig.ServiceMailTo, LPBasicSmtp.LPRecipient.Main);
                                 tempSmtp.SetSenderInfo(Constants.CN_SERVICEEMAIL_FROM_NAME.ToString(), Constants.CN_SERVICEEMAIL_FROM_ADDR.ToString());
                                 tempSmtp.SendMail();
                             }

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Security.Cryptography;
 
-using UtilityFunctions;
+using static dalvoNor.UtilityFunctions;
 using ZalleVo;
 using dalvoNor.WebUdveksling;
 
@@ -36,7 +36,8 @@ namespace dalvoNor
             FServiceAppPath = LPFunctions.GetAppPath();
             FMachineName = pMachineName;
             FEventlog = new EventLog("Application", FMachineName, Constants.CN_SERVICENAME.ToString());
-            FEventlog.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 0);
+            try { FEventlog.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 0); }
+            catch (NotSupportedException) { } // Mono's event log has no overflow policy
             FCfg = new KlientDst();
             FKlientLog = new KlientLogDst();
             FBehandletOk = new BehandletOK();
@@ -123,7 +124,7 @@ namespace dalvoNor
                     }
                     else
                     {
-                        throw new System.Exception(LPFunctions.ArrayListString2String(tempDsV.Errors, "  \\n "));
+                        throw new System.Exception(UtilityFunctions.ArrayListString2String(tempDsV.Errors, "  \\n "));
                     }
                 }
                 else

@@ -56,11 +56,9 @@ namespace dalvoNor {
                 g_errors.Clear();
 
                 XmlTextReader reader = new XmlTextReader(g_InputFilename);
-                reader.XmlResolver = null;
 
                 try {
                     XmlValidatingReader validator = new XmlValidatingReader(reader);
-                    validator.XmlResolver = null;
                     validator.Schemas.Add(g_SchemaCollection);
                     validator.ValidationEventHandler += new ValidationEventHandler(this.ValidationCallBack);
 

@@ -1,0 +1,86 @@
+using System.IO;
+using dalvoNor;
+using Xunit;
+using ZalleVo;
+
+namespace Tests
+{
+    // The install folder of the tests is their bin folder: LP_ClientCfg.xml etc. are written there.
+    [Collection("InstallFolder")]
+    public class DalvoNorTests
+    {
+        [Fact]
+        public void UserIsCreatedChangedAndDeletedInTheConfigFile()
+        {
+            TestInstall.Reset();
+            new LPSmartClientConfigBase(".", true);
+            var cfg = new LPSmartClientConfig(".");
+            var user = new LPSmartClientUser("Profil", "17", "pw", cfg);
+            Assert.Contains("<Brugerid>17</Brugerid>", File.ReadAllText(cfg.ConfigFilnavn));
+
+            var opened = new LPSmartClientUser(17, new LPSmartClientConfig("."));
+            opened.ProfilNavn = "Nyt navn";
+            opened.Update();
+            Assert.Equal("Nyt navn", new LPSmartClientUser(17, new LPSmartClientConfig(".")).ProfilNavn);
+
+            opened.Delete();
+            Assert.Throws<System.Exception>(() => new LPSmartClientUser(17, new LPSmartClientConfig(".")));
+        }
+
+        [Fact]
+        public void InvalidConfigFileIsRefused()
+        {
+            TestInstall.Reset();
+            File.WriteAllText(Path.Combine(LPFunctions.GetAppPath(), "LP_ClientCfg.xml"), "<KlientDst><Config><Brugerid>x</Brugerid></Config></KlientDst>");
+            Assert.Throws<System.Exception>(() => new LPSmartClientConfig("."));
+        }
+    }
+
+    public static class TestInstall
+    {
+        public static readonly string Dir = LPFunctions.GetAppPath();
+
+        public static void Reset()
+        {
+            foreach (string f in new[] { "LP_ClientCfg.xml", "LP_BehandletOk.xml", "LP_Offline.xml", "Update.lock" })
+                File.Delete(Path.Combine(Dir, f));
+            if (Directory.Exists(Path.Combine(Dir, "Log"))) Directory.Delete(Path.Combine(Dir, "Log"), true);
+        }
+    }
+}
+
+namespace Tests
+{
+    [Collection("InstallFolder")]
+    public class ServiceTests
+    {
+        private class Svc : obdaTecSmartClientSvc.obdaTecSmartClientSvc
+        {
+            public void DoStart() { OnStart(new string[0]); }
+            public void DoPause() { OnPause(); }
+            public void DoContinue() { OnContinue(); }
+            public void DoStop() { OnStop(); }
+            public System.Timers.Timer Timer { get { return (System.Timers.Timer)typeof(obdaTecSmartClientSvc.obdaTecSmartClientSvc).GetField("Timer1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(this); } }
+        }
+
+        [Fact]
+        public void ServiceRefusesToStartWithoutConfigurationAndTakesItsIntervalFromIt()
+        {
+            TestInstall.Reset();
+            var svc = new Svc();
+            Assert.True(svc.CanPauseAndContinue);
+            Assert.Throws<System.Exception>(() => svc.DoStart());
+
+            new dalvoNor.LPSmartClientConfigBase(".", true);
+            svc.DoStart();
+            Assert.True(svc.Timer.Enabled);
+            Assert.Equal(300000, svc.Timer.Interval);
+            svc.DoPause();
+            Assert.False(svc.Timer.Enabled);
+            svc.DoContinue();
+            Assert.True(svc.Timer.Enabled);
+            svc.DoStop();
+            Assert.False(svc.Timer.Enabled);
+        }
+    }
+}
