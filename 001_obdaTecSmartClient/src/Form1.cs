@@ -9,6 +9,7 @@ namespace obdaTecSmartClient
 	using System.ServiceProcess;
 	using dalvoNor;
 	using System.Data;
+	using WebUdveksling = dalvoNor.WebUdveksling;
 	
 	
 	/// <summary>
