@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using dalvoNor;
 using Xunit;
 using ZalleVo;
@@ -81,6 +82,21 @@ namespace Tests
             Assert.True(svc.Timer.Enabled);
             svc.DoStop();
             Assert.False(svc.Timer.Enabled);
+        }
+
+        [Fact]
+        public void ServiceWithoutActiveUsersLogsAWarningAndStopsItself()
+        {
+            TestInstall.Reset();
+            var cfg = new dalvoNor.LPSmartClientConfigBase(".", true);
+            cfg.GlobalConfig.IntervalInSeconds = 10;
+            cfg.GemKonfiguration();
+            dalvoNor.Constants.StartService();
+            Assert.Equal("Running", dalvoNor.Constants.GetServiceController().Status.ToString());
+            for (int i = 0; i < 120 && dalvoNor.Constants.GetServiceController().Status.ToString() == "Running"; i++)
+                System.Threading.Thread.Sleep(1000);
+            Assert.Equal("Stopped", dalvoNor.Constants.GetServiceController().Status.ToString());
+            Assert.Contains(cfg.ApplicationLog.Entries.Cast<System.Diagnostics.EventLogEntry>(), e => e.Message.StartsWith("Der er ingen aktive brugere"));
         }
     }
 }

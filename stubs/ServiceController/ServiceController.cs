@@ -72,6 +72,7 @@ namespace System.ServiceProcess
         {
             if (Status == ServiceControllerStatus.Running)
                 throw new InvalidOperationException("An instance of the service is already running.");
+            File.Delete(LockFile); // a stale lock file left by a stopped service makes mono-service refuse to start
             var start = new ProcessStartInfo("mono-service", "-l:\"" + LockFile + "\" -d:\"" + FInstallFolder + "\" \"" + ExeFile + "\"")
             {
                 UseShellExecute = false,
