@@ -14,10 +14,9 @@ namespace ZalleVo
         private const string HtmlTagPattern = "(?'tag_start'</?)(?'tag'\\w+)((\\s+(?'attr'(?'attr_name'\\w+)(\\s*=\\s*(?:\".*?\"|'.*?'|[^'\">\\s]+)))?)+\\s*|\\s*)(?'tag_end'/?>)";
         /// <summary>
         /// Keys are tag names and values list the attributes allowed on that tag. An empty list
-        /// means every attribute is dropped. The "acronym " key ends in a space and so never equals
-        /// a captured tag name, which is a \w+ run.
+        /// means every attribute is dropped. Tag names are compared ignoring case, as the pattern does.
         /// </summary>
-        public static Dictionary<string, List<string>> ValidHtmlTags = new Dictionary<string, List<string>>() {
+        public static Dictionary<string, List<string>> ValidHtmlTags = new Dictionary<string, List<string>>(System.StringComparer.OrdinalIgnoreCase) {
             {
                 "p",
                 new List<string>()
@@ -115,7 +114,7 @@ namespace ZalleVo
                 new List<string>() { "title" }
             },
             {
-                "acronym ",
+                "acronym",
                 new List<string>() { "title" }
             },
             {
@@ -137,9 +136,6 @@ namespace ZalleVo
             return new Regex(HtmlTagPattern,
                                    RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.Singleline).Replace(text,
                                                              m => {
-                                                                 // Key lookup is case-sensitive even though the regex
-                                                                 // ignores case, so "<P>" is removed while "<p>"
-                                                                 // stays.
                                                                  if (!ValidHtmlTags.ContainsKey(m.Groups["tag"].Value))
                                                                      return string.Empty;
                                                                  var result = new StringBuilder(m.Length);

@@ -115,7 +115,7 @@ namespace ZalleVo
                 string[] loUNZellis = loOutput[1].Split("+".ToCharArray());
                 // The UNZ count is the number of UNH lines in the input. Example: 3 UNH lines give
                 // UNZ+3+<ref>'.
-                loOutput.Add(string.Format("UNZ+{0}+{1}'", loUNHCount, loUNZellis[5]));
+                loOutput.Add(string.Format("UNZ+{0}+{1}'", loUNHCount, loUNZellis[5].TrimEnd('\'')));
 
                 //Nu skal vi kontrollere output
                 if (loOutput[0].StartsWith("UNA") & loOutput[1].StartsWith("UNB") & loOutput[loOutput.Count - 1].StartsWith("UNZ"))

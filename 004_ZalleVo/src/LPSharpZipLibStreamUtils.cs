@@ -13,8 +13,7 @@ namespace ZalleVo
     /// </summary>
     public sealed class LPSharpZipLibStreamUtils {
 		/// <summary>
-		/// Writes one entry into pdststream but never calls Finish, so the archive lacks its
-		/// central directory until the caller finishes it.
+		/// Writes one entry into pdststream and finishes the archive, leaving pdststream open.
 		/// </summary>
 		public static MemoryStream AppendStreamToZipStream(Stream psrcstream, MemoryStream pdststream, string pzipentryname) {
 			var vZipstream = new ZipOutputStream(pdststream);
@@ -30,6 +29,7 @@ namespace ZalleVo
 			vZipEntry.Size = psrcstream.Length;
 			vZipstream.PutNextEntry(vZipEntry);
 			CopyStream(psrcstream, vZipstream);
+			vZipstream.Finish();
 			
 			return pdststream;
 		}

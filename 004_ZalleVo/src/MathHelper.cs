@@ -8,9 +8,8 @@ namespace ZalleVo
         {
             // A multiple of zero returns the value unchanged instead of dividing by zero.
             if (multiple == 0) return value;
-            // Ceiling makes this decimal overload always round up, for example 12.1 with multiple
-            // 5 gives 15. The double overload rounds to the nearest multiple instead.
-            return Math.Round(Math.Ceiling(value/multiple), MidpointRounding.AwayFromZero)*multiple;
+            // Halves round away from zero, as in the double overload: 12.1 with multiple 5 gives 10.
+            return Math.Round(value/multiple, MidpointRounding.AwayFromZero)*multiple;
         }
 
         public static double RoundToNearest(double value, double multiple)

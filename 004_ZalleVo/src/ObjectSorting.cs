@@ -42,7 +42,7 @@ namespace ZalleVo
                 ValueThisObject = propInfoTarget.GetValue(pThisObject, null);
                 // Hvis typen er ren tekst
                 if (propInfoTarget.PropertyType == typeof (System.String))
-                    return -1*Strings.StrComp(ValueCompareObject.ToString(), ValueThisObject.ToString(), CompareMethod.Text);
+                    return -1*Strings.StrComp(ValueThisObject.ToString(), ValueCompareObject.ToString(), CompareMethod.Text);
                 else
                 {
                     // Hvis typen er numerisk

@@ -503,12 +503,12 @@ namespace ZalleVo
         }
         public static bool IsUlovligeTegn(string pStr)
         {
-            // Returns true as soon as any character has code 32 or higher. An empty string gives
-            // false.
+            // Returns true as soon as any character has a code below 32, one that FjernUlovligeTegn
+            // removes. An empty string gives false.
             for (int i = 0; i <= pStr.Length - 1; i++)
             {
                 char vChar = pStr[i];
-                if (Strings.Asc(vChar) >= 32)
+                if (Strings.Asc(vChar) < 32)
                 {
                     return true;
                 }
@@ -927,6 +927,7 @@ namespace ZalleVo
         {
             ArrayList vList = new ArrayList();
             LPStrings newWrkOri = new LPStrings();
+            if (RecordMarksEnd) vList.Add(newWrkOri);
 
             foreach (string valueloop in this)
             {
