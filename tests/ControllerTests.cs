@@ -190,8 +190,12 @@ namespace Tests
         }
 
         [Fact]
-        public void UsersAreSavedAndTested()
+        public void UsersAreSavedTestedAndOpenedInTheBrowser()
         {
+            string browser = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "browser_" + Guid.NewGuid().ToString("N"))).FullName;
+            File.WriteAllText(Path.Combine(browser, "xdg-open"), "#!/bin/sh\necho \"$1\" > \"" + browser + "/opened\"\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + browser + "/xdg-open").WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", browser + ":" + Environment.GetEnvironmentVariable("PATH"));
             F.Run(() =>
             {
                 Connect();
@@ -200,10 +204,13 @@ namespace Tests
                 F.Click("llblGemBrugere");
                 Assert.Contains("<Brugerid>1</Brugerid>", File.ReadAllText(Path.Combine(TestInstall.Dir, "LP_ClientCfg.xml")));
                 Assert.Equal("Testen forløb uden fejl", F.Dialog(() => F.Click("llblTestBruger")));
+                F.Click("llblVedligeholdUdvekslinger");
 
                 Connect("2;wrong");
                 Assert.StartsWith("Der opstod en fejl under testen", F.Dialog(() => F.Click("llblTestBruger")));
             });
+            for (int i = 0; i < 40 && !File.Exists(Path.Combine(browser, "opened")); i++) Thread.Sleep(250);
+            Assert.EndsWith("UdvekslingSetup.aspx?ui=1&pw=pw1", File.ReadAllText(Path.Combine(browser, "opened")).Trim());
         }
 
         [Fact]

@@ -1461,7 +1461,8 @@ namespace obdaTecSmartClient
 
 					sUri += "?ui={0:g}&pw={1:g}";
 					sUri = string.Format(sUri,cfgRow.Brugerid,cfgRow.Password);
-					System.Diagnostics.Process.Start(sUri);
+					try { System.Diagnostics.Process.Start(sUri); }
+					catch(System.ComponentModel.Win32Exception) { System.Diagnostics.Process.Start("xdg-open", "\"" + sUri + "\""); } // Mono opens no URL itself
 				}
 			}
 		}
