@@ -109,9 +109,13 @@ namespace ExchangeServer
         public void KvitterForTransaktioner(ToClientKvittering kvittering)
         {
             string folder = UserFolder();
+            var delivered = Delivered(folder).ToList();
             foreach (ToClientKvittering.KlientKvitteringRow row in kvittering.KlientKvittering)
-                if (row.Status == 0 && !Delivered(folder).Contains(row.Id.ToString()))
+                if (row.Status == 0 && !delivered.Contains(row.Id.ToString()))
+                {
+                    delivered.Add(row.Id.ToString());
                     File.AppendAllText(Path.Combine(folder, "delivered.txt"), row.Id + Environment.NewLine);
+                }
         }
 
         [WebMethod(EnableSession = true)]
