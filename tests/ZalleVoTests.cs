@@ -178,6 +178,59 @@ namespace Tests
             Assert.Throws<Exception>(() => new Logutilities.LPXmlLogger("nologextension", true, false));
         }
 
+        private static string[] Messages(LPEventLogDst pData)
+        {
+            return pData.EventLog.Rows.Cast<LPEventLogDst.EventLogRow>().Select(r => r.Message).ToArray();
+        }
+
+        // Z2, Z3: the source stays registered in "Application", and the data set keeps LogCapacity rows, newest first.
+        [Fact]
+        public void EventLogSourceStaysAndTheDataSetKeepsTheNewestEntries()
+        {
+            string source = "ZvCap" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            new Logutilities.LPCustomEventLogHandler(source, "Application", ".");
+            var handler = new Logutilities.LPCustomEventLogHandler(source, "Application", ".");
+            Assert.True(EventLog.SourceExists(source));
+            for (int i = 1; i <= 4; i++)
+                handler.WriteEntry("A" + i, EventLogEntryType.Information);
+
+            var data = new Logutilities.LPEventLogAsDataSet(new EventLog("Application"), true) { LogCapacity = 3, SourceFilter = source };
+            Assert.Equal(new[] { "A4", "A3", "A2" }, Messages(data.RefreshDataSet()));
+            handler.WriteEntry("live1", EventLogEntryType.Information);
+            for (int i = 0; i < 50 && !Messages(data.Data).Contains("live1"); i++) Thread.Sleep(100);
+            handler.WriteEntry("live2", EventLogEntryType.Information);
+            for (int i = 0; i < 50 && !Messages(data.Data).Contains("live2"); i++) Thread.Sleep(100);
+            Assert.Equal(new[] { "live2", "live1", "A4" }, Messages(data.Data));
+            handler.DeleteSource();
+        }
+
+        private class SmallSmtpLogger : Logutilities.LPXmlSmtpLogger
+        {
+            public SmallSmtpLogger(string pFile) : base(pFile, false, false, "localhost", 25) { capacity = 2; }
+        }
+
+        // Z4: the log keeps its capacity, MailAllEntries mails every entry, each mail with one reply address.
+        [Fact]
+        public void XmlLoggerKeepsItsCapacityAndMailsAllEntriesWithOneReplyAddress()
+        {
+            string from = "svc" + Guid.NewGuid().ToString("N") + "@example.com";
+            var logger = new SmallSmtpLogger(Path.Combine(FDir, "logs", "small.xml")) { MailToAdress = "ops@example.com", MailFromAdress = from, MailAllEntries = true };
+            logger.WriteEntry("one");
+            logger.WriteEntry("two", EventLogEntryType.Warning);
+            logger.WriteEntry("three");
+            Assert.Equal(new[] { "two", "three" }, logger.Log.Log.Rows.Cast<LPStdFileLogDst.LogRow>().Select(r => r.Message));
+
+            Func<string, int> replies = m => m.Split(new[] { from }, StringSplitOptions.None).Length;
+            string[] mails = new string[0];
+            for (int i = 0; i < 50 && mails.Length < 3; i++)
+            {
+                Thread.Sleep(100);
+                lock (FSmtp.Messages) mails = FSmtp.Messages.Where(m => m.Contains(from)).ToArray();
+            }
+            Assert.Equal(3, mails.Length);
+            Assert.Equal(replies(mails[0]), replies(mails[2]));
+        }
+
         // Z5
         [Fact]
         public void ZipUnzipBZip2AndGZipRoundTrip()
@@ -206,6 +259,28 @@ namespace Tests
             var unzipped = new MemoryStream();
             LPSharpZipLibStreamUtils.UnzipStreamToStream(appended, "", unzipped);
             Assert.Equal("delta", Encoding.ASCII.GetString(unzipped.ToArray()));
+        }
+
+        // Z5: buffered copies leave the zip stream open, and BZip2 output replaces a longer old file.
+        [Fact]
+        public void BufferedZipAndBZip2IntoAnExistingFile()
+        {
+            string source = Directory.CreateDirectory(Path.Combine(FDir, "buf")).FullName;
+            File.WriteAllText(Path.Combine(source, "a.txt"), "alpha");
+            File.WriteAllText(Path.Combine(source, "b.txt"), "beta");
+            var zip = new LPSharpZipLib { ZipFilename = Path.Combine(FDir, "buf.zip"), UnzipToDirectory = Path.Combine(FDir, "bufout"), UseBufferedStreams = true };
+            zip.AddDirectoryToZip(source, "*.txt");
+            zip.Zip();
+            zip.UnzipAllFiles();
+            Assert.Equal("alpha", File.ReadAllText(Path.Combine(FDir, "bufout", "a.txt")));
+            Assert.Equal("beta", File.ReadAllText(Path.Combine(FDir, "bufout", "b.txt")));
+
+            string old = new string('x', 5000);
+            File.WriteAllText(Path.Combine(FDir, "a.bz2"), old);
+            File.WriteAllText(Path.Combine(FDir, "a.back"), old);
+            zip.BZip2CompressFile(Path.Combine(source, "a.txt"), Path.Combine(FDir, "a.bz2"));
+            zip.BZip2DecompressFile(Path.Combine(FDir, "a.bz2"), Path.Combine(FDir, "a.back"));
+            Assert.Equal("alpha", File.ReadAllText(Path.Combine(FDir, "a.back")));
         }
 
         // Z6
@@ -262,6 +337,37 @@ namespace Tests
             lines.LoadFromString("K2x\nK1y\nK2z");
             lines.GroupByKey(0, 2);
             Assert.Equal(new[] { "K2x", "K2z" }, lines.Cast<string>().Where(l => l.StartsWith("K2")));
+        }
+
+        // Z8: non-ASCII text, the default quotes, records around markers, and appending in the list's Encoding.
+        [Fact]
+        public void TextKeepsItsLettersQuotesRecordsAndEncoding()
+        {
+            var lines = new LPStrings();
+            lines.LoadFromString("Århus\n5 €");
+            Assert.Equal(new[] { "Århus", "5 €" }, lines.Cast<string>());
+
+            var csv = new LPCsvParser { FieldNames = true };
+            csv.Loader.LoadFromString("\"Navn\";By\n\"Hansen; Jens\";Odense");
+            DataTable table = csv.Parse();
+            Assert.Equal("Navn", table.Columns[0].ColumnName);
+            Assert.Equal("Hansen; Jens", table.Rows[0][0]);
+
+            lines.LoadFromString("X\nH1\nA\nH2");
+            Assert.Equal(new[] { "X", "|", "H1", "A", "|", "H2" }, lines.SplitByRecord(0, "H", false).Cast<LPStrings>().SelectMany(r => new[] { "|" }.Concat(r.Cast<string>())).Skip(1));
+            lines.LoadFromString("A\nEND\nB\nEND");
+            Assert.Equal(2, lines.SplitByRecord(0, "END", true).Count);
+
+            Encoding latin1 = Encoding.GetEncoding("iso-8859-1");
+            string file = Path.Combine(FDir, "latin1.txt");
+            var latin = new LPStrings { Encoding = latin1 };
+            latin.Add("Århus");
+            latin.WriteToFile(file);
+            latin.AppendToFile(file);
+            Assert.Equal(new[] { "Århus", "Århus" }, File.ReadAllLines(file, latin1));
+            var read = new LPStrings { Encoding = latin1 };
+            read.AppendFromfile(file);
+            Assert.Equal(new[] { "Århus", "Århus" }, read.Cast<string>());
         }
 
         // Z9
@@ -324,6 +430,17 @@ namespace Tests
             var bad = new LPDatasetValidator(new LPStdFileLogDst(), WriteFile("bad.xml", "<LPStdFileLogDst><Log><Time>not a date</Time></Log></LPStdFileLogDst>"));
             Assert.False(bad.Validate());
             Assert.NotEmpty(bad.Errors);
+        }
+
+        // Z11: a validator used again after the file is mended starts valid.
+        [Fact]
+        public void ValidatorStartsValidOnEachRun()
+        {
+            string file = WriteFile("mend.xml", "<LPStdFileLogDst><Log><Time>not a date</Time></Log></LPStdFileLogDst>");
+            var validator = new LPDatasetValidator(new LPStdFileLogDst(), file);
+            Assert.False(validator.Validate());
+            File.WriteAllText(file, "<LPStdFileLogDst><Log><Message>m</Message></Log></LPStdFileLogDst>");
+            Assert.True(validator.Validate());
         }
 
         // Z12
@@ -450,6 +567,8 @@ namespace Tests
         {
             public string Name { get; set; }
             public int Age { get; set; }
+            public decimal Price { get; set; }
+            public DateTime Born { get; set; }
         }
 
         private enum Farve { Rød = 1, Blå = 2 }
@@ -472,6 +591,13 @@ namespace Tests
             Assert.Equal("b", people[0].Name);
             people.Sort((x, y) => ObjectSorting.SortDescending(y, x, "Age desc"));
             Assert.Equal(2, people[0].Age);
+
+            people[0].Price = 10.25m; people[0].Born = new DateTime(2020, 1, 5);
+            people[1].Price = 9.5m; people[1].Born = new DateTime(2019, 12, 10);
+            people.Sort((x, y) => ObjectSorting.SortAscending(y, x, "Price"));
+            Assert.Equal(9.5m, people[0].Price);
+            people.Sort((x, y) => ObjectSorting.SortDescending(y, x, "Born desc"));
+            Assert.Equal(2020, people[0].Born.Year);
 
             Assert.Equal(new[] { 2, 2, 1 }, Enumerable.Range(1, 5).Partition(2).Select(p => p.Count()));
             Assert.Equal(Farve.Blå, "Blå".ParseToEnum<Farve>());

@@ -50,6 +50,7 @@ namespace ZalleVo
 		public bool Validate()
 		{
 			g_errors.Clear();
+			g_IsValid = true;
 
 			// Open input document 
 			XmlTextReader aXmlTextReader = new XmlTextReader(g_InputFilename);

@@ -48,14 +48,11 @@ namespace ZalleVo
         }
 
         /// <summary>
-        /// One byte a char: the low byte of each char code.
+        /// The text in the system default code page, the one code page 0 names.
         /// </summary>
         public static byte[] stringcharToByteArray(string pText)
         {
-            byte[] result = new byte[pText.Length];
-            for (int i = 0; i < pText.Length; i++)
-                result[i] = (byte)pText[i];
-            return result;
+            return Encoding.Default.GetBytes(pText);
         }
 
         /// <summary>

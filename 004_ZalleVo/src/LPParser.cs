@@ -19,10 +19,10 @@ namespace ZalleVo
         protected bool gFieldNames ;
         protected bool gAllowRagged ;
         /// <summary>
-        /// Delimiters are stored as regex fragments, because SplitString inserts them into a
-        /// regular expression pattern.
+        /// The field delimiter is stored as a regex fragment, because SplitString inserts it into a
+        /// regular expression pattern; SplitString escapes a plain quote text delimiter itself.
         /// </summary>
-        protected String gtextdelimiter = "\\\"";
+        protected String gtextdelimiter = "\"";
         protected String gfielddelimiter = ";";
         public Boolean AllowRagged
         {
@@ -33,10 +33,10 @@ namespace ZalleVo
         {
             get{return gtextdelimiter;}
             set{
-                // An empty text delimiter falls back to an escaped double quote, so the split
-                // pattern always has a quote character to balance against.
+                // An empty text delimiter falls back to a double quote, so the split pattern
+                // always has a quote character to balance against.
                 if (value=="")
-                    gtextdelimiter = "\\\"";
+                    gtextdelimiter = "\"";
                     else gtextdelimiter=value;
             }
         }

@@ -476,16 +476,15 @@ namespace ZalleVo
 					vTarget.Write(vData, 0, vSize);
 				}
 			} finally {
-				// Closing the BinaryWriter also closes outputStream, which the caller closes as
-				// well.
-				vTarget.Close();
+				// Flushed, not closed: the caller owns outputStream.
+				vTarget.Flush();
 			}
 		}
 		
 		public void BZip2CompressFile(string pIn, string pOut) {
 			var vInput = File.OpenRead(pIn);
 			try {
-				var vOutput = File.OpenWrite(pOut);
+				var vOutput = File.Create(pOut);
 				// The output stream is closed here by Compress itself; 4096 is passed as the block
 				// size argument.
 				BZip2.Compress(vInput, vOutput, true, 4096);
@@ -500,7 +499,7 @@ namespace ZalleVo
 			Stream vOutput = null;
 
 			try {
-				vOutput = File.OpenWrite(pOut);
+				vOutput = File.Create(pOut);
 				BZip2.Decompress(vInput, vOutput, false);
 			} finally {
 				if(vOutput != null) {

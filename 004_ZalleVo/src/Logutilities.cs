@@ -29,10 +29,9 @@ namespace ZalleVo
                 {
                     if (EventLog.SourceExists(pSource, pMachineName))
                     {
-                        // Lower-cases only the registered name, so pLog must be passed in lower
-                        // case or the source is deleted. The source is not recreated in this
-                        // branch, so it stays unregistered until the Exists check below.
-                        if (EventLog.LogNameFromSourceName(pSource, pMachineName).ToLower() != pLog)
+                        // A source registered in another log is deleted. It is not recreated in
+                        // this branch, so it stays unregistered until the Exists check below.
+                        if (EventLog.LogNameFromSourceName(pSource, pMachineName).ToLower() != pLog.ToLower())
                         {
                             EventLog.DeleteEventSource(pSource, pMachineName);
                         }
@@ -98,8 +97,7 @@ namespace ZalleVo
         public class LPApplicationEventLogHandler : LPCustomEventLogHandler
         {
             /// <summary>
-            /// The app domain name is used as the source. Because the log name passed is not lower
-            /// case, the base constructor deletes an existing registration of that source.
+            /// The app domain name is used as the source.
             /// </summary>
             public LPApplicationEventLogHandler() : base(AppDomain.CurrentDomain.FriendlyName, "Application", ".")
             {
@@ -192,14 +190,15 @@ namespace ZalleVo
                 }
             }
 
-            protected void AddRowFromLog(EventLogEntry Aentry)
+            protected void AddRowFromLog(EventLogEntry Aentry, bool aFirst = false)
             {
                 LPEventLogDst.EventLogRow loRow = g_EventLogDataset.EventLog.NewEventLogRow();
                 LPFunctions.RefreshDataRowFromObject(loRow, Aentry, true);
                 loRow.Type = Aentry.EntryType.ToString();
                 loRow.TimeWritten = Aentry.TimeWritten;
                 loRow.TimeGenerated = Aentry.TimeGenerated;
-                g_EventLogDataset.EventLog.AddEventLogRow(loRow);
+                if (aFirst) g_EventLogDataset.EventLog.Rows.InsertAt(loRow, 0);
+                else g_EventLogDataset.EventLog.AddEventLogRow(loRow);
             }
 
             protected bool isOk2Filter(string aEntry)
@@ -221,8 +220,7 @@ namespace ZalleVo
 
                 long n = 0;
                 g_EventLogDataset.Clear();
-                // Entries are walked newest first. The check runs after adding, so up to capacity
-                // + 1 rows end up in the dataset.
+                // Entries are walked newest first, and at most capacity rows end up in the dataset.
                 for (int i = g_Log.Entries.Count - 1; i >= 0; i--)
                 {
                     EventLogEntry loEntry = g_Log.Entries[i];
@@ -230,7 +228,7 @@ namespace ZalleVo
                     {
                         n += 1;
                         AddRowFromLog(loEntry);
-                        if (n > g_LogCapacity)
+                        if (n >= g_LogCapacity)
                         {
                             break;
                         }
@@ -247,13 +245,13 @@ namespace ZalleVo
                     return;
                 }
 
-                // When full, the last row is removed before the new one is added. Delete only
-                // marks added rows as removed, since changes are not accepted here.
+                // The rows stay newest first: when full, the last (oldest) row is removed, and the
+                // new one goes first.
                 if (g_EventLogDataset.EventLog.Rows.Count >= g_LogCapacity)
                 {
                     g_EventLogDataset.EventLog.Rows[g_EventLogDataset.EventLog.Rows.Count - 1].Delete();
                 }
-                AddRowFromLog(e.Entry);
+                AddRowFromLog(e.Entry, true);
             }
         }
 
@@ -423,9 +421,9 @@ namespace ZalleVo
             public virtual void WriteEntry(string aMessage, EventLogEntryType aEntryType = EventLogEntryType.Information)
             {
 
-                // Oldest row is dropped when the count exceeds capacity. AcceptChanges makes the
-                // delete take effect, keeping the log at capacity + 1 rows at most.
-                if (g_Log.Log.Rows.Count > g_capacity)
+                // Oldest row is dropped when the log is full. AcceptChanges makes the delete take
+                // effect, keeping the log at capacity rows at most.
+                if (g_Log.Log.Rows.Count >= g_capacity)
                 {
                     g_Log.Log.Rows[0].Delete();
                     g_Log.Log.AcceptChanges();
@@ -595,12 +593,12 @@ namespace ZalleVo
             {
                 try
                 {
-                    // The entry type must match the level exactly, not be at or above it. The
-                    // finally block makes sure the entry is written to the file even if mailing
-                    // throws.
+                    // The entry type must match the level exactly, not be at or above it, unless
+                    // MailAllEntries is set. The finally block makes sure the entry is written to
+                    // the file even if mailing throws.
                     if (aEntryType != 0 && g_maillevel != 0)
                     {
-                        if (MailEventLogEntryLevel == aEntryType)
+                        if (g_mailall || MailEventLogEntryLevel == aEntryType)
                         {
                             MailEntry(aMessage, aEntryType);
                         }

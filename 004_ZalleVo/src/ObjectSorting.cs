@@ -62,9 +62,10 @@ namespace ZalleVo
                         // Prøvesand expression er tekst
                     else
                     {
-                        // Any other type is compared by its lower-cased ToString text. Dates and
-                        // decimals therefore sort as text and follow culture formatting, not their
-                        // value.
+                        // Decimals, doubles and dates compare by value; any other type by its
+                        // lower-cased ToString text.
+                        if (ValueThisObject is decimal || ValueThisObject is double || ValueThisObject is DateTime)
+                            return -1*((IComparable)ValueThisObject).CompareTo(ValueCompareObject);
                         var typeChanged1 = Convert.ChangeType(ValueThisObject, propInfoTarget.PropertyType).ToString().ToLower();
                         var typeChanged2 = Convert.ChangeType(ValueCompareObject, propInfoTarget.PropertyType).ToString().ToLower();
                         return -1*typeChanged1.CompareTo(typeChanged2);
@@ -124,6 +125,8 @@ namespace ZalleVo
                     else
                     {
                         // Prøver dent er dato
+                        if (ValueThisObject is decimal || ValueThisObject is double || ValueThisObject is DateTime)
+                            return ((IComparable)ValueThisObject).CompareTo(ValueCompareObject);
                         var typeChanged1 = Convert.ChangeType(ValueThisObject, propInfoTarget.PropertyType).ToString().ToLower();
                         var typeChanged2 = Convert.ChangeType(ValueCompareObject, propInfoTarget.PropertyType).ToString().ToLower();
                         return typeChanged1.CompareTo(typeChanged2);

@@ -223,8 +223,7 @@ namespace ZalleVo
             }
             /// <summary>
             /// With useNoReplyAsFromAdr set, From always gets the fixed noreply address and the
-            /// given address goes to ReplyTo. ReplyTo.Add adds to the list, so calling this more
-            /// than once gives several reply addresses.
+            /// given address replaces the reply address.
             /// </summary>
             public void SetSenderInfo(string pFromName, string pFromAddress,bool useNoReplyAsFromAdr)
             {
@@ -233,6 +232,7 @@ namespace ZalleVo
                 if(useNoReplyAsFromAdr==true)
                 {
                     FSmtpMailer.From.Email = "noreply@mailer.example";
+                    FSmtpMailer.ReplyTo.Clear();
                     FSmtpMailer.ReplyTo.Add(pFromAddress, pFromName);
                 }
                 else
@@ -735,9 +735,7 @@ namespace ZalleVo
             if (File.Exists(pfilename) == false)
                 throw new Exception(this.GetType().ToString() + ". Filen " + pfilename + " eksisterer ikke.");
 
-            // This reader uses the StreamReader default encoding (UTF-8 with detection), not
-            // gEncoding.
-            using (StreamReader sr = new StreamReader(pfilename))
+            using (StreamReader sr = new StreamReader(pfilename, gEncoding))
             {
                 do
                 {
@@ -841,12 +839,10 @@ namespace ZalleVo
         {
             if (File.Exists(pfilename) == false)
             {
-                // A missing file is created with gEncoding. An existing file is appended through
-                // File.AppendText, which writes UTF-8.
                 WriteToFile(pfilename);
                 return;
             }
-            StreamWriter sw = File.AppendText(pfilename);
+            StreamWriter sw = new StreamWriter(pfilename, true, gEncoding);
             WriteToStream(sw);
         }
         public static ArrayList splitstringbycharacter(string aString, string aDelimeter)
@@ -926,8 +922,7 @@ namespace ZalleVo
         public ArrayList SplitByRecord(int poffset, string pvalue, bool RecordMarksEnd)
         {
             ArrayList vList = new ArrayList();
-            LPStrings newWrkOri = new LPStrings();
-            if (RecordMarksEnd) vList.Add(newWrkOri);
+            LPStrings newWrkOri = null;
 
             foreach (string valueloop in this)
             {
@@ -939,9 +934,10 @@ namespace ZalleVo
                     // opens a new group.
                     if (RecordMarksEnd)
                     {
+                        if (newWrkOri == null)
+                            vList.Add(newWrkOri = new LPStrings());
                         newWrkOri.Add(valueloop);
-                        newWrkOri = new LPStrings();
-                        vList.Add(newWrkOri);
+                        newWrkOri = null;
 
                     }
                     else

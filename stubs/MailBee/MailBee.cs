@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text;
 using MailBee.Mime;
 using Net = System.Net;
@@ -91,11 +92,30 @@ namespace MailBee.SmtpMail
         public EmailAddressCollection Cc { get; } = new EmailAddressCollection();
         public EmailAddressCollection Bcc { get; } = new EmailAddressCollection();
 
+        [DllImport("libc", SetLastError = true)]
+        private static extern int rename(string oldPath, string newPath);
+
+        // Under MONO_IOMAP Mono's file streams turn the backslashes of a path into folders, while
+        // DirectoryInfo.Exists and CreateDirectory take the name as it stands (C:\EML_FILES is one
+        // folder of that name): the message is written to a folder of its own and renamed into the
+        // pickup folder by its plain name.
         public bool SubmitToPickupFolder(string pickupFolder, bool createFolder)
         {
             if (createFolder) Directory.CreateDirectory(pickupFolder);
-            var client = new Net.Mail.SmtpClient { DeliveryMethod = Net.Mail.SmtpDeliveryMethod.SpecifiedPickupDirectory, PickupDirectoryLocation = Path.GetFullPath(pickupFolder) };
-            return Deliver(client);
+            string staging = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            try
+            {
+                var client = new Net.Mail.SmtpClient { DeliveryMethod = Net.Mail.SmtpDeliveryMethod.SpecifiedPickupDirectory, PickupDirectoryLocation = staging };
+                bool delivered = Deliver(client);
+                foreach (string file in Directory.GetFiles(staging))
+                    if (rename(file, Path.Combine(new DirectoryInfo(pickupFolder).FullName, Path.GetFileName(file))) != 0)
+                        throw new IOException("The message could not be put into " + pickupFolder + " (errno " + Marshal.GetLastWin32Error() + ")");
+                return delivered;
+            }
+            finally
+            {
+                Directory.Delete(staging, true);
+            }
         }
 
         public bool Send()
