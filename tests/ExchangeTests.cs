@@ -24,7 +24,7 @@ namespace Tests
         public ExchangeServerFixture()
         {
             Directory.CreateDirectory(Data);
-            File.WriteAllText(Path.Combine(Data, "users.txt"), "1;pw1\n2;pw2\n3;pw3\n4;pw4\n5;pw5\n");
+            File.WriteAllText(Path.Combine(Data, "users.txt"), "1;pw1\n2;pw2\n3;pw3\n4;pw4\n5;pw5\n7;pw7\n");
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -166,6 +166,27 @@ namespace Tests
                 new LPSmartClient().Start();
             Assert.Contains("Brugeren er blevet deaktiveret", LocalLog());
             Assert.False(new LPSmartClientUser(4, new LPSmartClientConfig(".")).Aktiv);
+        }
+
+        [Fact]
+        public void UserAddedInTheGridWithoutMailFieldsLogsItsErrorAndTheNextUserIsExchanged()
+        {
+            var t = Configure(7, "pw7");
+            var cfg = new LPSmartClientConfigBase(".", false);
+            KlientDst.ConfigRow grid = cfg.UserConfigs.NewConfigRow(); // as the Brugere grid leaves it: empty cells are DBNull
+            grid.Brugerid = 6;
+            grid.Password = "wrong";
+            grid.Aktiv = 1;
+            cfg.UserConfigs.AddConfigRow(grid);
+            cfg.GemKonfiguration();
+            string inbox = Work("in");
+            t.WebUdveksling2Klient.AddWebUdveksling2KlientRow(71, 1, "Priser", Path.Combine(inbox, "a.txt"), 0, 0, new byte[] { 65 });
+            Publish(7, t);
+
+            new LPSmartClient().Start();
+
+            Assert.Contains("Brugerid/adgangskode er ikke korrekt for bruger 6", LocalLog());
+            Assert.Equal("A", File.ReadAllText(Path.Combine(inbox, "a.txt")));
         }
 
         [Fact]
