@@ -107,8 +107,9 @@ namespace MailBee.SmtpMail
             {
                 var client = new Net.Mail.SmtpClient { DeliveryMethod = Net.Mail.SmtpDeliveryMethod.SpecifiedPickupDirectory, PickupDirectoryLocation = staging };
                 bool delivered = Deliver(client);
+                string target = Path.GetFullPath(pickupFolder);
                 foreach (string file in Directory.GetFiles(staging))
-                    if (rename(file, Path.Combine(new DirectoryInfo(pickupFolder).FullName, Path.GetFileName(file))) != 0)
+                    if (rename(file, Path.Combine(target, Path.GetFileName(file))) != 0)
                         throw new IOException("The message could not be put into " + pickupFolder + " (errno " + Marshal.GetLastWin32Error() + ")");
                 return delivered;
             }
