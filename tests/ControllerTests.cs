@@ -204,13 +204,14 @@ namespace Tests
                 F.Click("llblGemBrugere");
                 Assert.Contains("<Brugerid>1</Brugerid>", File.ReadAllText(Path.Combine(TestInstall.Dir, "LP_ClientCfg.xml")));
                 Assert.Equal("Testen forløb uden fejl", F.Dialog(() => F.Click("llblTestBruger")));
+                users.Rows[0]["Password"] = "p&w 1";
                 F.Click("llblVedligeholdUdvekslinger");
 
                 Connect("2;wrong");
                 Assert.StartsWith("Der opstod en fejl under testen", F.Dialog(() => F.Click("llblTestBruger")));
             });
             for (int i = 0; i < 40 && !File.Exists(Path.Combine(browser, "opened")); i++) Thread.Sleep(250);
-            Assert.EndsWith("UdvekslingSetup.aspx?ui=1&pw=pw1", File.ReadAllText(Path.Combine(browser, "opened")).Trim());
+            Assert.EndsWith("UdvekslingSetup.aspx?ui=1&pw=p%26w%201", File.ReadAllText(Path.Combine(browser, "opened")).Trim());
         }
 
         [Fact]

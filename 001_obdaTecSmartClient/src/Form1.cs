@@ -1121,6 +1121,10 @@ namespace obdaTecSmartClient
 			{
 				// Ingen forbindelse til serveren
 				_fConfig = null;
+				if(_fSvcController != null)
+				{
+					_fSvcController.Close();
+				}
 				_fSvcController = null;
 				if(pShowException)
 				{
@@ -1456,11 +1460,11 @@ namespace obdaTecSmartClient
 					}
 					else
 					{
-						sUri = "http://www.nordvare-partner.example/elpcweb2g/Udvekslinger/UdvekslingSetup.aspx";
+						sUri = "https://www.nordvare-partner.example/elpcweb2g/Udvekslinger/UdvekslingSetup.aspx";
 					}
 
 					sUri += "?ui={0:g}&pw={1:g}";
-					sUri = string.Format(sUri,cfgRow.Brugerid,cfgRow.Password);
+					sUri = string.Format(sUri,cfgRow.Brugerid,Uri.EscapeDataString(cfgRow.Password));
 					try { System.Diagnostics.Process.Start(sUri); }
 					catch(System.ComponentModel.Win32Exception) { System.Diagnostics.Process.Start("xdg-open", "\"" + sUri + "\""); } // Mono opens no URL itself
 				}
@@ -1754,7 +1758,7 @@ namespace obdaTecSmartClient
 								NotifyIcon1.Icon = _fIconYellow;
 
 								// Show balloon
-								DoTheBalloon(0);
+								DoTheBalloon(_fSvcController.Status);
 								break;
 							case System.ServiceProcess.ServiceControllerStatus.StopPending:
 								btnStop.Enabled = false;
@@ -1763,7 +1767,7 @@ namespace obdaTecSmartClient
 								NotifyIcon1.Icon = _fIconYellow;
 
 								// Show balloon
-								DoTheBalloon(0);
+								DoTheBalloon(_fSvcController.Status);
 								break;
 							default:
 								btnStop.Enabled = false;
@@ -1771,7 +1775,7 @@ namespace obdaTecSmartClient
 								lblServiceStatus.Text = _fSvcController.Status.ToString();
 								NotifyIcon1.Icon = _fIconYellow;
 								// Show balloon
-								DoTheBalloon(0);
+								DoTheBalloon(_fSvcController.Status);
 								break;
 						}
 					}
@@ -1781,6 +1785,7 @@ namespace obdaTecSmartClient
 						// Tilstand ugyldighed i forbindelse med handling
 						// pga. evt. registeret fejl ved servicestart (som f.eks.
 						// manglende rettigheder til at læse registerdata for initielisering)
+						_fSvcController.Close();
 						_fSvcController = null;
 						_fConfig = null;
 						btnStart.Enabled = false;
