@@ -1,5 +1,9 @@
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
 using dalvoNor;
 using Xunit;
 using ZalleVo;
@@ -35,6 +39,31 @@ namespace Tests
             File.WriteAllText(Path.Combine(LPFunctions.GetAppPath(), "LP_ClientCfg.xml"), "<KlientDst><Config><Brugerid>x</Brugerid></Config></KlientDst>");
             Assert.Throws<System.Exception>(() => new LPSmartClientConfig("."));
         }
+
+        [Fact]
+        public void ProxyIsUsedForEveryHostButTheBypassedOnes()
+        {
+            TestInstall.Reset();
+            var proxy = new TcpListener(IPAddress.Loopback, 0);
+            proxy.Start();
+            var cfg = new LPSmartClientConfigBase(".", true);
+            cfg.GlobalConfig.ServerUri = "http://exchange.example/WebUdveksling.asmx";
+            cfg.GlobalConfig.Proxy = "127.0.0.1";
+            cfg.GlobalConfig.ProxyPort = ((IPEndPoint)proxy.LocalEndpoint).Port.ToString();
+            cfg.GlobalConfig.ProxyBypassUriList = "intranet.example, other.example";
+            var ws = new LPSmartClientWebservice(cfg.GlobalConfig, cfg.UserConfigs.AddConfigRow("P", 1, "pw", "", "", "", 1));
+            Task.Run(() => ws.Offline());
+            Task<TcpClient> request = proxy.AcceptTcpClientAsync();
+            try
+            {
+                Assert.True(request.Wait(20000));
+                Assert.StartsWith("POST http://exchange.example/WebUdveksling.asmx", new StreamReader(request.Result.GetStream()).ReadLine());
+            }
+            finally
+            {
+                proxy.Stop();
+            }
+        }
     }
 
     public static class TestInstall
@@ -61,6 +90,7 @@ namespace Tests
             public void DoPause() { OnPause(); }
             public void DoContinue() { OnContinue(); }
             public void DoStop() { OnStop(); }
+            public bool Running { get { return FIsRunning; } }
             public System.Timers.Timer Timer { get { return (System.Timers.Timer)typeof(obdaTecSmartClientSvc.obdaTecSmartClientSvc).GetField("Timer1", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(this); } }
         }
 
@@ -81,6 +111,29 @@ namespace Tests
             svc.DoContinue();
             Assert.True(svc.Timer.Enabled);
             svc.DoStop();
+            Assert.False(svc.Timer.Enabled);
+        }
+
+        [Fact]
+        public void ServicePausedDuringARunStartsNoNewRun()
+        {
+            TestInstall.Reset();
+            var server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            var cfg = new LPSmartClientConfigBase(".", true);
+            cfg.GlobalConfig.ServerUri = "http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/WebUdveksling.asmx";
+            cfg.UserConfigs.AddConfigRow("P1", 1, "pw1", "", "", "", 1);
+            cfg.GemKonfiguration();
+            var svc = new Svc();
+            svc.DoStart();
+            svc.Timer.Interval = 100;
+            Task<TcpClient> request = server.AcceptTcpClientAsync();
+            Assert.True(request.Wait(20000)); // the run waits for the server's answer
+            svc.DoPause();
+            request.Result.Close();
+            server.Stop();
+            for (int i = 0; i < 100 && svc.Running; i++) Thread.Sleep(100);
+            Assert.False(svc.Running);
             Assert.False(svc.Timer.Enabled);
         }
 

@@ -159,6 +159,8 @@ namespace obdaTecSmartClientSvc
 			//*****************************************************
 			//Stop current timer to prevent conflicts
 			StopTimer();
+			// OnStop and OnPause record a later stop time while this run is going
+			long RunStopTime = FStopTime;
 
 			//Skip update between 01.00 and 04.59
 			if (1 <= DateTime.Now.Hour && DateTime.Now.Hour < 5)
@@ -210,8 +212,9 @@ namespace obdaTecSmartClientSvc
                 }
                 // This must be cleared before the restart so OnStop's wait can end.
                 FIsRunning = false;
-				//Start current timer
-				this.StartTimer();
+				//Start current timer, unless the service was stopped or paused during the run
+				if (FStopTime == RunStopTime)
+					this.StartTimer();
 			}
 		}
 

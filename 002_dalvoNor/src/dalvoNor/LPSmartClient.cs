@@ -17,7 +17,7 @@ namespace dalvoNor
         protected dalvoNor.WebUdveksling.KlientDst.ConfigRow FCurrentUserConfig;
         protected LPSmartClientWebservice FSmartClientWebservice;
         protected dalvoNor.WebUdveksling.Til_KlientDst FTilKlientDst = null;
-        private static long _deaktivateCounter = 0;
+        private static System.Collections.Generic.Dictionary<int, long> _deaktivateCounter = new System.Collections.Generic.Dictionary<int, long>();
 
         public LPSmartClient()
         {
@@ -349,12 +349,14 @@ namespace dalvoNor
                     try
                     {
                         FSmartClientWebservice.Authorize();
-                        _deaktivateCounter = 0;
+                        _deaktivateCounter[FCurrentUserConfig.Brugerid] = 0;
                     }
                     catch (LPWrongUserPasswordException)
                     {
-                        _deaktivateCounter++;
-                        if (_deaktivateCounter >= dalvoNor.LPSmartClient.MAXLOGIN_RETRIES)
+                        long failures;
+                        _deaktivateCounter.TryGetValue(FCurrentUserConfig.Brugerid, out failures);
+                        _deaktivateCounter[FCurrentUserConfig.Brugerid] = ++failures;
+                        if (failures >= dalvoNor.LPSmartClient.MAXLOGIN_RETRIES)
                         {
                             FCurrentUserConfig.Aktiv = 0;
                             FCfg.GemKonfiguration();

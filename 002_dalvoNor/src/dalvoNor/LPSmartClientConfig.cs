@@ -60,6 +60,7 @@ namespace dalvoNor
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -90,6 +91,7 @@ namespace dalvoNor
             }
             catch (Exception)
             {
+                throw;
             }
         }
 

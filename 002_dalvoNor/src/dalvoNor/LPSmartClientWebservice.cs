@@ -128,7 +128,7 @@ namespace dalvoNor
                 if (FGlobalConfig.ProxyBypassUriList.Trim() != "")
                 {
                     char[] separator = new char[] { ';', ',', ' ' };
-                    String[] lst = FGlobalConfig.ProxyBypassUriList.Split(separator);
+                    String[] lst = FGlobalConfig.ProxyBypassUriList.Split(separator, StringSplitOptions.RemoveEmptyEntries);
                     if (lst.Length > 0)
                     {
                         tempWebProxy.BypassList = lst;

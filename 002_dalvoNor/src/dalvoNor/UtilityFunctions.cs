@@ -54,6 +54,7 @@ namespace dalvoNor {
 
 
                 g_errors.Clear();
+                g_IsValid = true;
 
                 XmlTextReader reader = new XmlTextReader(g_InputFilename);
 
