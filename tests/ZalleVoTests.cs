@@ -245,6 +245,15 @@ namespace Tests
             zip.UnzipAllFiles();
             Assert.Equal("beta", File.ReadAllText(Path.Combine(FDir, "out", "b.txt")));
 
+            using (var withDirectory = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Create(Path.Combine(FDir, "dir.zip"))))
+            {
+                withDirectory.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry("d/"));
+                withDirectory.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry("d/e.txt"));
+                withDirectory.Write(Encoding.ASCII.GetBytes("epsilon"), 0, 7);
+            }
+            new LPSharpZipLib { ZipFilename = Path.Combine(FDir, "dir.zip"), UnzipToDirectory = Path.Combine(FDir, "dirout") }.UnzipAllFiles();
+            Assert.Equal("epsilon", File.ReadAllText(Path.Combine(FDir, "dirout", "e.txt")));
+
             var bzip = new LPSharpZipLib();
             bzip.BZip2CompressFile(Path.Combine(source, "a.txt"), Path.Combine(FDir, "a.bz2"));
             bzip.BZip2DecompressFile(Path.Combine(FDir, "a.bz2"), Path.Combine(FDir, "a.back"));
@@ -357,6 +366,8 @@ namespace Tests
             Assert.Equal(new[] { "X", "|", "H1", "A", "|", "H2" }, lines.SplitByRecord(0, "H", false).Cast<LPStrings>().SelectMany(r => new[] { "|" }.Concat(r.Cast<string>())).Skip(1));
             lines.LoadFromString("A\nEND\nB\nEND");
             Assert.Equal(2, lines.SplitByRecord(0, "END", true).Count);
+            lines.LoadFromString("1a\n\n2b\n");
+            Assert.Equal(3, lines.SplitByKey(0, 1).Count);
 
             Encoding latin1 = Encoding.GetEncoding("iso-8859-1");
             string file = Path.Combine(FDir, "latin1.txt");
@@ -452,6 +463,7 @@ namespace Tests
             Assert.True(EANnrFunctions.ValidateEAN13(ean));
             Assert.True(EANnrFunctions.ValidateEAN13("4006381333931"));
             Assert.False(EANnrFunctions.ValidateEAN13("4006381333932"));
+            Assert.False(EANnrFunctions.ValidateEAN13("+200000000005"));
             Assert.Equal(13, EANnrFunctions.GetEannrFromVarenr("x", false).Length);
             string font = Global.Ean13FontCodeConverter("4006381333931");
             Assert.EndsWith("b<", font);
@@ -467,6 +479,8 @@ namespace Tests
             Assert.False(LPStringfunctions.IsUlovligeTegn("ab"));
             Assert.Equal("<P>hej</P>x<acronym title=\"x\">y</acronym>", "<P>hej</P><script>x</script><acronym title=\"x\">y</acronym>".FilterHtmlToWhitelist());
             Assert.Equal("<b>x</b>", "<b onclick=\"evil()\">x</b>".FilterHtmlToWhitelist());
+            Assert.Equal("x<td>y</td>z", "<form novalidate>x</form><td nowrap>y</td><img/src=\"a.png\">z".FilterHtmlToWhitelist());
+            Assert.Equal("C:\\\\temp\\n", LPStringfunctions.Escape2JScript("C:\\temp\r\n"));
             Assert.Equal(new[] { "abc", "de" }, "abcde".SplitBy(3, true));
             Assert.Equal("00042", "42".PadL(5, "0"));
             Assert.True(CSharpUtils.CSIsNumeric("12.5"));
@@ -502,6 +516,10 @@ namespace Tests
             LMImageUtils.ResizeImage(png, Path.Combine(FDir, "small.jpg"), 20, 20, 150, 90, LMImageUtils.QualityMode.HighQuality);
             using (var small = System.Drawing.Image.FromFile(Path.Combine(FDir, "small.jpg")))
                 Assert.Equal(10, small.Height);
+            string bare = "z15_" + Guid.NewGuid().ToString("N") + ".jpg";
+            LMImageUtils.ResizeImage(png, bare, 20, 20, 150, 90, LMImageUtils.QualityMode.HighSpeed);
+            Assert.True(File.Exists(bare));
+            File.Delete(bare);
             Assert.Equal(118, LMImageUtils.GetPixelByMm(20, 150));
 
             var konvert = new LPIrfanViewKonvert(Stub("IrfanView/i_view32")) { Pixels = 20, DPI = 300, JPGKvalitet = 80 };
@@ -526,6 +544,8 @@ namespace Tests
             Assert.Equal("", LPCrypt.Encrypt(null));
             Assert.Equal(8, LPCrypt.RandomPassword(8).Length);
             Assert.Matches("^[0-9]{6}$", LPCrypt.RandomPasswordNumber(6));
+            Assert.Matches("^[0-9]{12}$", LPCrypt.RandomPasswordNumber(12));
+            Assert.DoesNotMatch("^0{6}", LPCrypt.RandomPasswordNumber(12));
         }
 
         // Z17
@@ -533,6 +553,11 @@ namespace Tests
         public void RegistrySettingsAreWrittenAndRead()
         {
             string name = "Z17_" + Guid.NewGuid().ToString("N");
+            Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(@"Software\\LP", false);
+            Assert.Equal("", LPRegistry.Read(name));
+            Assert.Equal("", LP_Registry.Read(name, name));
+            Assert.Null(Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\\LP"));
+            Assert.Null(Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\\" + name));
             LPRegistry.Write(name, "værdi");
             Assert.Equal("værdi", LPRegistry.Read(name));
             Assert.Equal("værdi", LP_Registry.Read("LP", name));
@@ -591,6 +616,11 @@ namespace Tests
             Assert.Equal("b", people[0].Name);
             people.Sort((x, y) => ObjectSorting.SortDescending(y, x, "Age desc"));
             Assert.Equal(2, people[0].Age);
+            people[0].Name = null;
+            people.Sort((x, y) => ObjectSorting.SortAscending(y, x, "Name"));
+            Assert.Null(people[0].Name);
+            people.Sort((x, y) => ObjectSorting.SortDescending(y, x, "Name desc"));
+            Assert.Null(people[1].Name);
 
             people[0].Price = 10.25m; people[0].Born = new DateTime(2020, 1, 5);
             people[1].Price = 9.5m; people[1].Born = new DateTime(2019, 12, 10);

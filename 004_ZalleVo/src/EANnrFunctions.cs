@@ -4,15 +4,15 @@ namespace ZalleVo
     {
         /// <summary>
         /// Builds a 13-digit EAN from "20", the item number's last ten digits padded left with
-        /// zeros, and a check digit. A non-numeric number or pForceRandom gives a random ten-digit
-        /// body instead.
+        /// zeros, and a check digit. A number that is not all digits, or pForceRandom, gives a random
+        /// ten-digit body instead.
         /// </summary>
         public static string GetEannrFromVarenr(string pVnr, bool pForceRandom)
         {
             string vEANnr;
             string vValidationdigit;
 
-            if (!Microsoft.VisualBasic.Information.IsNumeric(pVnr) || pForceRandom)
+            if (!Microsoft.VisualBasic.Information.IsNumeric(pVnr) || !System.Text.RegularExpressions.Regex.IsMatch(pVnr, "^[0-9]+$") || pForceRandom)
             {
                 Microsoft.VisualBasic.VBMath.Randomize();
                 // Rnd returns a value in [0, 1), so the result lies from 1 up to about ten
@@ -41,12 +41,12 @@ namespace ZalleVo
         }
 
         /// <summary>
-        /// A string that is not numeric or not exactly 13 characters gives false here and never
+        /// A string that is not all digits or not exactly 13 characters gives false here and never
         /// reaches the check digit calculation.
         /// </summary>
         public static bool ValidateEAN13(string pEAN13)
         {
-            if (!Microsoft.VisualBasic.Information.IsNumeric(pEAN13))
+            if (!Microsoft.VisualBasic.Information.IsNumeric(pEAN13) || !System.Text.RegularExpressions.Regex.IsMatch(pEAN13, "^[0-9]+$"))
             {
                 return false;
             }

@@ -279,10 +279,10 @@ namespace ZalleVo
                     pPage.Response.AddHeader("content-length", objImage.Length.ToString());
                     pPage.Response.WriteFile(pFilePath);
                     // Response.End ends the request by throwing ThreadAbortException, and the
-                    // empty catch absorbs it.
+                    // empty catch takes that one alone: a failed write or header reaches the caller.
                     pPage.Response.End();
                 }
-                catch (Exception Ex)
+                catch (System.Threading.ThreadAbortException)
                 {
 
                 }

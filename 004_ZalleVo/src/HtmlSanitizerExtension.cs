@@ -9,9 +9,10 @@ namespace ZalleVo
     {
         /// <summary>
         /// Matches one opening, closing or self-closing tag. The tag group holds its name, and each
-        /// attr capture holds one name="value" pair.
+        /// attr capture holds one name="value" pair or a name without a value. Anything else that
+        /// opens a tag matches the last alternative, with no tag group, and so is removed.
         /// </summary>
-        private const string HtmlTagPattern = "(?'tag_start'</?)(?'tag'\\w+)((\\s+(?'attr'(?'attr_name'\\w+)(\\s*=\\s*(?:\".*?\"|'.*?'|[^'\">\\s]+)))?)+\\s*|\\s*)(?'tag_end'/?>)";
+        private const string HtmlTagPattern = "(?'tag_start'</?)(?'tag'\\w+)((\\s+(?'attr'(?'attr_name'\\w+)(\\s*=\\s*(?:\".*?\"|'.*?'|[^'\">\\s]+))?)?)+\\s*|\\s*)(?'tag_end'/?>)|<[a-z!/?][^>]*>?";
         /// <summary>
         /// Keys are tag names and values list the attributes allowed on that tag. An empty list
         /// means every attribute is dropped. Tag names are compared ignoring case, as the pattern does.

@@ -66,15 +66,13 @@ namespace ZalleVo
 
         public static void ResizeImage(string pSrcFile, string pDstFile, int pMaxWidth, int pMaxHeight, double pNewDPI, long pJpegQuality, QualityMode pQualityMode)
         {
-            System.Drawing.Bitmap loBmp = new System.Drawing.Bitmap(pSrcFile);
-            // The inner resize result is copied into a second bitmap and never disposed itself;
-            // only the copy and the source are released.
-            System.Drawing.Bitmap loResizedImage = new System.Drawing.Bitmap(LMImageUtils.ResizeImage(loBmp, pMaxWidth, pMaxHeight, (float)pNewDPI, pQualityMode));
-
-            LMImageUtils.SaveJpeg(loResizedImage, pJpegQuality, pDstFile);
-
-            loBmp.Dispose();
-            loResizedImage.Dispose();
+            // The source, the inner resize result and its copy are all released, also on an error.
+            using (System.Drawing.Bitmap loBmp = new System.Drawing.Bitmap(pSrcFile))
+            using (System.Drawing.Image loResized = LMImageUtils.ResizeImage(loBmp, pMaxWidth, pMaxHeight, (float)pNewDPI, pQualityMode))
+            using (System.Drawing.Bitmap loResizedImage = new System.Drawing.Bitmap(loResized))
+            {
+                LMImageUtils.SaveJpeg(loResizedImage, pJpegQuality, pDstFile);
+            }
         }
 
         /// <summary>
@@ -153,7 +151,7 @@ namespace ZalleVo
             myEncoderParameters.Param[0] = myEncoderParameter;
 
             //opret directory hvis ej eksisterende
-            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(pTargetFilename));
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(pTargetFilename)));
 
             //gemmer billedet som en jpeg med quality settings
             pImage.Save(pTargetFilename, myImageCodecInfo, myEncoderParameters);
@@ -205,7 +203,10 @@ namespace ZalleVo
                 {
                     if (stream != null)
                     {
-                        oImage = new System.Drawing.Bitmap(stream);
+                        // The bitmap keeps reading its stream, so it gets a copy that stays open.
+                        System.IO.MemoryStream loCopy = new System.IO.MemoryStream();
+                        stream.CopyTo(loCopy);
+                        oImage = new System.Drawing.Bitmap(loCopy);
                     }
                 }
             }

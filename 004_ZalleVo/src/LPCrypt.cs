@@ -97,6 +97,7 @@ namespace ZalleVo
 			RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider();
 
 			rng.GetBytes(randomBytes);
+			rng.Dispose();
 
 			for (int i = 0; i <= pLength - 1; i++)
 			{
@@ -145,8 +146,10 @@ namespace ZalleVo
 			strPassword = tmp.ToString();
             while (strPassword.Length < pLength)
             {
-                strPassword = "0" + strPassword;
+                rng.GetBytes(randomBytes);
+                strPassword = (BitConverter.ToUInt32(randomBytes, 0) % 10U).ToString() + strPassword;
             }
+            rng.Dispose();
 			strPassword = strPassword.Substring(0, pLength);
 			return strPassword;
 		}

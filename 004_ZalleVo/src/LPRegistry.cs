@@ -23,7 +23,9 @@ namespace ZalleVo
                 rk.SetValue(p_sName, p_sValue);
             } finally {
                 //Closes the subkey...
-                rk.Close();
+                if(rk != null) {
+                    rk.Close();
+                }
                 rk = null;
             }
         }
@@ -36,11 +38,10 @@ namespace ZalleVo
             //Opens the Software\\LP-keyet
             var rk = Registry.LocalMachine.OpenSubKey(@"Software\\LP".ToString(), false);
             try {
-                // A read also creates the key when it is missing, so the caller needs write access
-                // to HKLM even just to read.
+                // A missing key is not created, so reading needs no write access to HKLM.
                 if(rk == null) {
-                    //If the key not exists, create it...
-                    rk = Registry.LocalMachine.CreateSubKey(@"Software\\LP".ToString());
+                    //If the key not exists, the name is not set either...
+                    return "";
                 }
 
                 //Get the p_sValue for the p_sName value...
@@ -48,7 +49,9 @@ namespace ZalleVo
                 return v_sValue;
             } finally {
                 //Closes the subkey...
-                rk.Close();
+                if(rk != null) {
+                    rk.Close();
+                }
                 rk = null;
             }
         }

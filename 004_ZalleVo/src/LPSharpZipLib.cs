@@ -426,6 +426,11 @@ namespace ZalleVo
 				vStart = DateTime.Now.Ticks;
 				
 				while(vEntry != null) {
+					// A directory entry has no file of its own: the files are extracted flat.
+					if(vEntry.IsDirectory) {
+						vEntry = vZipInputstream.GetNextEntry();
+						continue;
+					}
 					vUnzipFilename = Path.Combine(this.FUnzipToDirectory, Path.GetFileName(vEntry.Name));
 					UnzipFileStream(vZipInputstream, vUnzipFilename);
 					this.FListOfFilesExtracted.Add(vUnzipFilename);

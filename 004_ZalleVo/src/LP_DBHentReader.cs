@@ -91,7 +91,7 @@ namespace ZalleVo
 				}
 				g_oReader = null;
 			}
-			if( g_oConnection.State == ConnectionState.Open  )
+			if( g_oConnection != null && g_oConnection.State == ConnectionState.Open  )
 			{
 				g_oConnection.Close();
 				g_oConnection = null;					

@@ -26,7 +26,10 @@ namespace ZalleVo
 			}
 			finally
 			{
-				oRegKey.Close();
+				if(oRegKey != null)
+				{
+					oRegKey.Close();
+				}
 				oRegKey = null;
 			}
 			//
@@ -46,7 +49,7 @@ namespace ZalleVo
 			{
 				if(oRegKey==null)
 				{
-					oRegKey = Registry.LocalMachine.CreateSubKey(Path1);
+					return "";
 				}
 				//
 				retval = (string)oRegKey.GetValue( p_sName, "" );
@@ -54,7 +57,10 @@ namespace ZalleVo
 			}
 			finally
 			{
-				oRegKey.Close();
+				if(oRegKey != null)
+				{
+					oRegKey.Close();
+				}
 				oRegKey = null;
 			}
 			//

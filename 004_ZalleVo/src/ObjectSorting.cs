@@ -42,7 +42,7 @@ namespace ZalleVo
                 ValueThisObject = propInfoTarget.GetValue(pThisObject, null);
                 // Hvis typen er ren tekst
                 if (propInfoTarget.PropertyType == typeof (System.String))
-                    return -1*Strings.StrComp(ValueThisObject.ToString(), ValueCompareObject.ToString(), CompareMethod.Text);
+                    return -1*Strings.StrComp((string)ValueThisObject, (string)ValueCompareObject, CompareMethod.Text);
                 else
                 {
                     // Hvis typen er numerisk
@@ -106,7 +106,7 @@ namespace ZalleVo
                 ValueThisObject = propInfoTarget.GetValue(pThisObject, null);
                 // Hvis typen er ren tekst
                 if (propInfoTarget.PropertyType == typeof (System.String))
-                    return Strings.StrComp(ValueThisObject.ToString(), ValueCompareObject.ToString(),
+                    return Strings.StrComp((string)ValueThisObject, (string)ValueCompareObject,
                         CompareMethod.Text);
                 else
                 {

@@ -432,8 +432,10 @@ namespace ZalleVo
         }
         public static string Escape2JScript(string astring)
         {
-            // Quotes become spaces instead of being escaped, so the result can sit inside a
-            // JavaScript string literal of either quote kind.
+            // Backslashes are escaped first, so the escapes added below stay single. Quotes become
+            // spaces instead of being escaped, so the result can sit inside a JavaScript string
+            // literal of either quote kind.
+            astring = astring.Replace("\\", "\\\\");
             astring = astring.Replace("'", " ");
             astring = astring.Replace("\"", " ");
             // "\r\n" is replaced first so a Windows line break becomes one \n and not two.
@@ -891,7 +893,7 @@ namespace ZalleVo
             ArrayList vList = new ArrayList();
             Hashtable tmpHash = new Hashtable();
             LPStrings newWrkOri = null;
-            string OldKey = string.Empty;
+            string OldKey = null;
 
             foreach (string valueloop in this)
             {
@@ -899,6 +901,7 @@ namespace ZalleVo
 
                 if (tmpKey != OldKey)
                 {
+                    OldKey = tmpKey;
                     // Ny
                     if (tmpHash.ContainsKey(tmpKey))
                     {
@@ -1165,7 +1168,7 @@ namespace ZalleVo
         protected void Import2Table()
         {
             string queryString =
-            string.Format("Select * from [{o:g}]", null);
+            string.Format("Select * from [{0}]", gArk);
 
             using (SqlConnection conn = new SqlConnection(BuildConnectStringXls()))
             {
