@@ -373,7 +373,7 @@ namespace obdaTecSmartClient
 			this.btClearServerPause.TabIndex = 6;
 			this.btClearServerPause.Text = "Nulstil server pause";
 			this.ToolTip1.SetToolTip(this.btClearServerPause, "Klik her for at nulstille pause introduceret af Nordvare server");
-			this.btClearServerPause.Click += new System.EventHandler(this.button1_Click);
+			this.btClearServerPause.Click += new System.EventHandler(this.btClearServerPause_Click);
 			// 
 			// Label9
 			// 
@@ -901,7 +901,7 @@ namespace obdaTecSmartClient
 
 			// Test om programmet allerede er startet
 			// Er programmet allerede startet, så afsluttes dette forsøg på at starte det
-			_fMutex = new System.Threading.Mutex(false,"8550160f-ba74-4f29-8a02-1aa8313d3795");
+			_fMutex = new System.Threading.Mutex(false, Constants.CN_CONTR_MUTEX_GUID);
 			if(_fMutex.WaitOne(0,false) == false)
 			{
 				// Mutex kan ikke lykkes, så der findes allerede en kørende instans af konsol programmet
@@ -921,7 +921,7 @@ namespace obdaTecSmartClient
 			// Hvis den findes benyt denne til at oprette forbindelse til servicen
 			try
 			{
-				machineName = Microsoft.VisualBasic.Interaction.GetSetting("obdaTecSmartClientController", "Settings", "Machinename", "");
+				machineName = Microsoft.VisualBasic.Interaction.GetSetting(Constants.CN_CONTR_APPNAME, Constants.CN_CONTR_REGSECTION, "Machinename", "");
 				tbxMachinename.Text = machineName;
 			}
 			catch(Exception)
@@ -947,7 +947,7 @@ namespace obdaTecSmartClient
 			// Indlæs Icons som skal indikere servicens status
 			InitIcons();
 
-			Timer1.Interval = 1000;
+			Timer1.Interval = Constants.CN_CONTR_TIMERINTERVAL_NORMAL_MS;
 			Timer1.Start();
 
 		}
@@ -1010,7 +1010,7 @@ namespace obdaTecSmartClient
 			// Gem maskinnavnet der benyttes ved kald z service
 			try
 			{
-				Microsoft.VisualBasic.Interaction.SaveSetting("obdaTecSmartClientController", "Settings", "Machinename", tbxMachinename.Text);
+				Microsoft.VisualBasic.Interaction.SaveSetting(Constants.CN_CONTR_APPNAME, Constants.CN_CONTR_REGSECTION, "Machinename", tbxMachinename.Text);
 			}
 			catch(Exception ex)
 			{
@@ -1345,7 +1345,7 @@ namespace obdaTecSmartClient
 			Timer1.Stop();
 			try
 			{
-				Timer1.Interval = 10000;
+				Timer1.Interval = Constants.CN_CONTR_TIMERINTERVAL_MINIMIZED_MS;
 				ShowInTaskbar = false;
 			}
 			finally
@@ -1386,7 +1386,7 @@ namespace obdaTecSmartClient
 			Timer1.Stop();
 			try
 			{
-				Timer1.Interval = 1000;
+				Timer1.Interval = Constants.CN_CONTR_TIMERINTERVAL_NORMAL_MS;
 				ShowInTaskbar = true;
 				WindowState = FormWindowState.Normal;
 			}
@@ -1429,10 +1429,6 @@ namespace obdaTecSmartClient
 					catch(Exception ex)
 					{
 						ShowError("Der opstod en fejl under testen: " + ex.Message);
-					}
-					finally
-					{
-						ws = null;
 					}
 				}
 			}
@@ -1514,7 +1510,7 @@ namespace obdaTecSmartClient
 			// knapper, tabpages, databindings osv. deaktiveres
 			Boolean configAvailable;
 
-			configAvailable = Convert.ToBoolean(_fConfig != null);
+			configAvailable = _fConfig != null;
 
 			TabPage2.Enabled = configAvailable;
 			TabPage3.Enabled = configAvailable;
@@ -1564,7 +1560,6 @@ namespace obdaTecSmartClient
 
 				// Tabellen benyttes til at indikere applikationslog
 				// Vis rækker indeholdslende Applikationens navn
-				_fAppLog = null;
 				_fAppLog = new ZalleVo.Logutilities.LPEventLogAsDataSet(_fConfig.ApplicationLog, false);
 				_fAppLog.SourceFilter = "obdaTecSmartClientSvc";
 				_fAppLog.RefreshDataSet();
@@ -1633,7 +1628,7 @@ namespace obdaTecSmartClient
 						DataRow dr = dt.Rows[i];
 						size = g.MeasureString(dr[dc.Ordinal].ToString(), dgData.Font);
 						DataGridColumnStyle columnStyle = dgData.TableStyles[0].GridColumnStyles[dc.Ordinal];
-						columnStyle.Width = (int) Math.Max(size.Width + extraWidth, Convert.ToSingle(columnStyle.Width));
+						columnStyle.Width = (int) Math.Max(size.Width + extraWidth, columnStyle.Width);
 					}
 				}
 			}
@@ -1817,10 +1812,10 @@ namespace obdaTecSmartClient
         /// </remarks>
 		private void DoTheBalloonMessage(string pMessage)
 		{
-			ZalleVo.Balloon.NotifyIconBalloon testBalloon;
-			testBalloon = ZalleVo.Balloon.HookBalloonEvents(NotifyIcon1);
-			testBalloon.BallonClicked += new ZalleVo.Balloon.NotifyIconBalloon.BallonClickedEventHandler(BalloonClicked);
-			testBalloon.BallonTimedOut += new ZalleVo.Balloon.NotifyIconBalloon.BallonTimedOutEventHandler(BalloonClicked);
+			ZalleVo.Balloon.NotifyIconBalloon balloon;
+			balloon = ZalleVo.Balloon.HookBalloonEvents(NotifyIcon1);
+			balloon.BallonClicked += new ZalleVo.Balloon.NotifyIconBalloon.BallonClickedEventHandler(BalloonClicked);
+			balloon.BallonTimedOut += new ZalleVo.Balloon.NotifyIconBalloon.BallonTimedOutEventHandler(BalloonClicked);
 
 			ZalleVo.Balloon.DisplayBalloon(NotifyIcon1, "obdaTecSmartClientController", pMessage, ZalleVo.Balloon.BalloonMessageTypes.Info);
 		}
@@ -1834,7 +1829,7 @@ namespace obdaTecSmartClient
 			string sOld;
 			string sNew;
 			string sMessage;
-			ZalleVo.Balloon.NotifyIconBalloon testBalloon;
+			ZalleVo.Balloon.NotifyIconBalloon balloon;
 
 			if(this.WindowState == FormWindowState.Minimized)
 			{
@@ -1860,9 +1855,9 @@ namespace obdaTecSmartClient
 
 					sMessage = string.Format("Servicen har ændret status fra {0} til {1}", sOld, sNew);
 
-					testBalloon = ZalleVo.Balloon.HookBalloonEvents(NotifyIcon1);
-					testBalloon.BallonClicked += new ZalleVo.Balloon.NotifyIconBalloon.BallonClickedEventHandler(BalloonClicked);
-					testBalloon.BallonTimedOut += new ZalleVo.Balloon.NotifyIconBalloon.BallonTimedOutEventHandler(BalloonClicked);
+					balloon = ZalleVo.Balloon.HookBalloonEvents(NotifyIcon1);
+					balloon.BallonClicked += new ZalleVo.Balloon.NotifyIconBalloon.BallonClickedEventHandler(BalloonClicked);
+					balloon.BallonTimedOut += new ZalleVo.Balloon.NotifyIconBalloon.BallonTimedOutEventHandler(BalloonClicked);
 
 					ZalleVo.Balloon.DisplayBalloon(NotifyIcon1, "obdaTecSmartClientController", sMessage, ZalleVo.Balloon.BalloonMessageTypes.Info);
 
@@ -1888,7 +1883,7 @@ namespace obdaTecSmartClient
         /// <summary>
         /// Nulstiller pausen introduceret af serveren ved at slette offline filen
         /// </summary>
-        private void button1_Click(object sender, EventArgs e)
+        private void btClearServerPause_Click(object sender, EventArgs e)
         {
             if (_fConfig == null || _fBindingManagerBase == null || _fBindingManagerBase.Count == 0)
             {

@@ -257,10 +257,10 @@ namespace Tests
                 F.Call("Timer1_Tick");
                 F.Field<System.Windows.Forms.Timer>("Timer1").Stop();
                 Assert.Equal("Server nede", F.Field<Label>("lblNedetid").Text);
-                Assert.Equal("Der er ikke valgt en bruger", F.Dialog(() => F.Call("button1_Click")));
+                Assert.Equal("Der er ikke valgt en bruger", F.Dialog(() => F.Call("btClearServerPause_Click")));
 
                 Connect("1;pw1");
-                F.Call("button1_Click");
+                F.Call("btClearServerPause_Click");
                 Assert.False(File.Exists(Path.Combine(TestInstall.Dir, "LP_Offline.xml")));
             });
         }
