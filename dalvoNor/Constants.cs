@@ -67,7 +67,7 @@ namespace dalvoNor
 
         public static ServiceController GetServiceController()
         {
-            ServiceController sc = new ServiceController(CN_SERVICENAME.ToString());
+            ServiceController sc = new ServiceController(CN_SERVICENAME);
             try
             {
                 ServiceControllerStatus sts = sc.Status;

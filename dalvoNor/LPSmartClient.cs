@@ -60,10 +60,10 @@ namespace dalvoNor
                 else
                     Directory.CreateDirectory(Path.GetDirectoryName(aRow.DestinationKlient));
 
-                if ((aRow.FilKonfliktHandling == 0) || (aRow.FilKonfliktHandling == 90))
+                if ((aRow.FilKonfliktHandling == (int)Constants.WebudvekslingsWriteMode.Overskriv) || (aRow.FilKonfliktHandling == (int)Constants.WebudvekslingsWriteMode.Fejl))
                 {
                     if (
-                        (aRow.FilKonfliktHandling == 90)
+                        (aRow.FilKonfliktHandling == (int)Constants.WebudvekslingsWriteMode.Fejl)
                         &&
                         File.Exists(aRow.DestinationKlient)
                        )
@@ -89,7 +89,7 @@ namespace dalvoNor
             catch (Exception anErr)
             {
                 // < Oprydning - slet den brudte fil
-                if (aRow.FilKonfliktHandling == 0)
+                if (aRow.FilKonfliktHandling == (int)Constants.WebudvekslingsWriteMode.Overskriv)
                     File.Delete(aRow.DestinationKlient);
 
                 throw anErr;
@@ -220,10 +220,10 @@ namespace dalvoNor
                                 try
                                 {
                                     if (my_new_row.PakketData != 0)
-                                        my_new_row.Data = LPSharpZipLibStreamUtils.ZipStreamToStream(aFileStream, my_new_row.Id, (ZipCompressionLevel)5, "").ToArray();
+                                        my_new_row.Data = LPSharpZipLibStreamUtils.ZipStreamToStream(aFileStream, my_new_row.Id, ZipCompressionLevel.Medium, "").ToArray();
                                     else
                                     {
-                                        Byte[] aDataArray = new byte[(int)((aFileStream.Length - 1 + 1))];
+                                        Byte[] aDataArray = new byte[aFileStream.Length];
                                         aFileStream.Read(aDataArray, 0, (int)aFileStream.Length);
                                         my_new_row.Data = aDataArray;
                                     }
@@ -265,17 +265,17 @@ namespace dalvoNor
                 foreach (dalvoNor.WebUdveksling.ServerKvitteringDst.KvitteringerRow kr in to_klient_send_kvittering.Kvitteringer)
                     try
                     {
-                        Til_KlientDst.Udveksling2ServerRow[] allerede_behandlr = (Til_KlientDst.Udveksling2ServerRow[])HvadSkalViSendeTilServer.Select("id=" + kr.UdvekslingsId);
-                        if (allerede_behandlr.Length > 0)
+                        Til_KlientDst.Udveksling2ServerRow[] allerede_behandlet = (Til_KlientDst.Udveksling2ServerRow[])HvadSkalViSendeTilServer.Select("id=" + kr.UdvekslingsId);
+                        if (allerede_behandlet.Length > 0)
                         {
-                            if (allerede_behandlr[0].RydopMode == 10)
+                            if (allerede_behandlet[0].RydopMode == (int)Constants.WebUdvekslingRydopMode.Slet)
                                 // < Slet den fil der er sendt til serveren
                                 File.Delete(kr.KompletFilnavn);
                             // Slet den fil der er sendt til serveren >
-                            else if (allerede_behandlr[0].RydopMode == 0)
+                            else if (allerede_behandlet[0].RydopMode == (int)Constants.WebUdvekslingRydopMode.Backup)
                             {
                                 // < Flyt den fil der er sendt til serveren til backup directory
-                                string lokalBackupDir = allerede_behandlr[0].LokalBackupSti;
+                                string lokalBackupDir = allerede_behandlet[0].LokalBackupSti;
                                 string backupFileName = Path.Combine(lokalBackupDir, kr.Id);
                                 if (!Directory.Exists(lokalBackupDir))
                                     Directory.CreateDirectory(lokalBackupDir);
@@ -284,9 +284,9 @@ namespace dalvoNor
                                          Constants.LogModtager.Lokal,
                                          "Fil sendt til Nordgros",
                                          EventLogEntryType.Information,
-                                         Path.Combine(allerede_behandlr[0].LokalSti, GetOriginaltFilnavn(kr.Id)),
+                                         Path.Combine(allerede_behandlet[0].LokalSti, GetOriginaltFilnavn(kr.Id)),
                                          Constants.WebudvekslingRetning.Fra_Kunde,
-                                         allerede_behandlr[0].Logisknavn);
+                                         allerede_behandlet[0].Logisknavn);
                                 // Flyt den fil der er sendt til serveren til backup directory >
                             }
                         }
@@ -356,7 +356,7 @@ namespace dalvoNor
                         long failures;
                         _deaktivateCounter.TryGetValue(FCurrentUserConfig.Brugerid, out failures);
                         _deaktivateCounter[FCurrentUserConfig.Brugerid] = ++failures;
-                        if (failures >= dalvoNor.LPSmartClient.MAXLOGIN_RETRIES)
+                        if (failures >= MAXLOGIN_RETRIES)
                         {
                             FCurrentUserConfig.Aktiv = 0;
                             FCfg.GemKonfiguration();

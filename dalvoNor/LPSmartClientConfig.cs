@@ -139,7 +139,7 @@ namespace dalvoNor
                                 tempSmtp.Subject = "Servicemeddelelse fra obdaTecSmartClient";
                                 tempSmtp.Body = pBesked;
                                 tempSmtp.AddRecipient(pUserConfig.ServiceMailTo, pUserConfig.ServiceMailTo, LPBasicSmtp.LPRecipient.Main);
-                                tempSmtp.SetSenderInfo(Constants.CN_SERVICEEMAIL_FROM_NAME.ToString(), Constants.CN_SERVICEEMAIL_FROM_ADDR.ToString());
+                                tempSmtp.SetSenderInfo(Constants.CN_SERVICEEMAIL_FROM_NAME, Constants.CN_SERVICEEMAIL_FROM_ADDR);
                                 tempSmtp.SendMail();
                             }
                             else

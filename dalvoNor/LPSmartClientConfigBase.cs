@@ -35,7 +35,7 @@ namespace dalvoNor
             FCreateMissingConfigFile = pCreateMissingGlobalConfig;
             FServiceAppPath = LPFunctions.GetAppPath();
             FMachineName = pMachineName;
-            FEventlog = new EventLog("Application", FMachineName, Constants.CN_SERVICENAME.ToString());
+            FEventlog = new EventLog("Application", FMachineName, Constants.CN_SERVICENAME);
             try { FEventlog.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 0); }
             catch (NotSupportedException) { } // Mono's event log has no overflow policy
             FCfg = new KlientDst();
@@ -105,7 +105,7 @@ namespace dalvoNor
                 }
                 //Slet de gamle logfiler
                 var tempFilter = "*" + Path.GetExtension(FLogFilnavn);
-                LPFunctions.CleanUpDirectory(tempLogFilSti,DateTime.Now.AddDays(Convert.ToDouble(-LOGFILE_MAX_AGE)),tempFilter);
+                LPFunctions.CleanUpDirectory(tempLogFilSti,DateTime.Now.AddDays(-LOGFILE_MAX_AGE),tempFilter);
                 return tempLogFilSti;
             }
         }

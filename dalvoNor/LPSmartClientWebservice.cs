@@ -64,7 +64,7 @@ namespace dalvoNor
         public String GetInstallGuid()
         {
             String tempGuid = "";
-            String vInstallGuidFilenavn = Path.Combine(LPFunctions.GetAppPath(), Constants.CN_INSTALL_GUID.ToString());
+            String vInstallGuidFilenavn = Path.Combine(LPFunctions.GetAppPath(), Constants.CN_INSTALL_GUID);
 
             if (!File.Exists(vInstallGuidFilenavn))
             {
@@ -111,7 +111,7 @@ namespace dalvoNor
             if (FWebudveksling.CookieContainer == null) { FWebudveksling.CookieContainer = new System.Net.CookieContainer(); }
             if (FGlobalConfig.ServerUri.Trim() == "")
             {
-                FWebudveksling.Url = Constants.CN_WEBSERVICE_URL.ToString();
+                FWebudveksling.Url = Constants.CN_WEBSERVICE_URL;
             }
             else
             {
@@ -184,7 +184,7 @@ namespace dalvoNor
 
             Microsoft.VisualBasic.Devices.Computer tempComputer = new Microsoft.VisualBasic.Devices.Computer();
 
-            tempOSVersion = tempComputer.Info.OSFullName.ToString() + " (" + GetOSBits() + ")";
+            tempOSVersion = tempComputer.Info.OSFullName + " (" + GetOSBits() + ")";
 
             FWebudveksling.ReportOS(tempOSVersion, FInstallGuid);
         }
@@ -226,8 +226,8 @@ namespace dalvoNor
         public static String UpdateFilnavn()
         {
             return Path.Combine(Path.Combine(LPFunctions.GetAppPath()
-                                            ,Constants.CN_UPDATE_SUBDIR.ToString())
-                                            ,Constants.CN_UPDATE_EXE.ToString());
+                                            ,Constants.CN_UPDATE_SUBDIR)
+                                            ,Constants.CN_UPDATE_EXE);
         }
 
         public static String UpdateFilnavnSti()
@@ -238,13 +238,13 @@ namespace dalvoNor
         public static Boolean UpdateInProgress()
         {
             return File.Exists(Path.Combine(LPFunctions.GetAppPath()
-                                            , Constants.CN_UPDATE_LOCK.ToString()));
+                                            , Constants.CN_UPDATE_LOCK));
         }
 
 
         public static String GetOfflineMessage()
         {
-            String vOfflineXmlFilenavn = Path.Combine(LPFunctions.GetAppPath(), Constants.CN_OFFLINE_XML.ToString());
+            String vOfflineXmlFilenavn = Path.Combine(LPFunctions.GetAppPath(), Constants.CN_OFFLINE_XML);
             OfflineDst tempDst = new OfflineDst();
 
             if (File.Exists(vOfflineXmlFilenavn))
@@ -258,24 +258,24 @@ namespace dalvoNor
                 }
                 else
                 {
-                    return Constants.CN_OFFLINE_TEXT.ToString();
+                    return Constants.CN_OFFLINE_TEXT;
                 }
             }
             else
             {
-                return Constants.CN_OFFLINE_TEXT.ToString();
+                return Constants.CN_OFFLINE_TEXT;
             }
         }
 
         public void DeleteOffline()
         {
-            String vOfflineXmlFilenavn = Path.Combine(LPFunctions.GetAppPath(), Constants.CN_OFFLINE_XML.ToString());
+            String vOfflineXmlFilenavn = Path.Combine(LPFunctions.GetAppPath(), Constants.CN_OFFLINE_XML);
             File.Delete(vOfflineXmlFilenavn);
         }
 
         public Boolean Offline()
         {
-            String vOfflineXmlFilenavn = Path.Combine(LPFunctions.GetAppPath(),Constants.CN_OFFLINE_XML.ToString());
+            String vOfflineXmlFilenavn = Path.Combine(LPFunctions.GetAppPath(),Constants.CN_OFFLINE_XML);
             OfflineDst tempDst = new OfflineDst();
             FOfflineMessage = "";
 

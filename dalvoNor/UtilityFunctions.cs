@@ -12,8 +12,8 @@ namespace dalvoNor {
 
         public static string ArrayListString2String(ArrayList aList, string pAddVbCrLf="") {
             StringBuilder sb = new StringBuilder();
-            foreach (string mysString in aList) {
-                sb.Append(mysString + "\r\n");
+            foreach (string sItem in aList) {
+                sb.Append(sItem + "\r\n");
             }
             return sb.ToString();
         }
