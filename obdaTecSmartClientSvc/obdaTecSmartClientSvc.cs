@@ -122,7 +122,7 @@ namespace obdaTecSmartClientSvc
             // seconds, whichever comes first.
             DateTime LoopStart = DateTime.Now;
             //Vent mensFIsRunning==True , eller ca. 30 sekunder
-			while (FIsRunning && DateAndTime.DateDiff(Microsoft.VisualBasic.DateInterval.Second, LoopStart, System.DateTime.Now, Microsoft.VisualBasic.FirstDayOfWeek.Sunday, Microsoft.VisualBasic.FirstWeekOfYear.Jan1) <= 30)
+			while (FIsRunning && DateAndTime.DateDiff(DateInterval.Second, LoopStart, DateTime.Now) <= 30)
 			{
 			}
 		}
