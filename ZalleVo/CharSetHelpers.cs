@@ -17,21 +17,19 @@ namespace ZalleVo
         /// <returns>String</returns>
         public static string ConvertToNormalizedCharset(string pToString, string pToCharSet, System.Text.NormalizationForm pNormalizationForm)
         {
-            string pStcUserConvReturnString = "";
             // Normalizing first lets composed and decomposed forms of a character encode the same
             // way.
             pToString = pToString.Normalize(pNormalizationForm);
             // Empty replacement fallbacks drop characters the target set cannot represent instead
             // of substituting a placeholder.
-            var pStcUserConvTargetEncode = Encoding.GetEncoding(
+            var targetEncoding = Encoding.GetEncoding(
                 name: pToCharSet,
                 encoderFallback: new EncoderReplacementFallback(""),
                 decoderFallback: new DecoderReplacementFallback("")
             );
             // The round trip through bytes is what removes those characters from the result.
-            byte[] bytes = pStcUserConvTargetEncode.GetBytes(s: pToString);
-            pStcUserConvReturnString = pStcUserConvTargetEncode.GetString(bytes: bytes);
-            return pStcUserConvReturnString;
+            byte[] bytes = targetEncoding.GetBytes(s: pToString);
+            return targetEncoding.GetString(bytes: bytes);
         }
 
         #endregion

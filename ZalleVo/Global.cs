@@ -29,7 +29,7 @@ namespace ZalleVo
         {
             // Efter alle mellemrum skal der indsætes, html fontsize 0, tegn <span  style="font-family:impact" style="font-size:0"> </span>  
             String [] arrOfStrings;
-            String hTmP = String.Empty;
+            String sHtml = String.Empty;
             arrOfStrings = p_sClearText.Split(" ".ToCharArray());
 
 
@@ -69,9 +69,9 @@ namespace ZalleVo
                     sRandTegn = (cTegn + " ").ToLower();
                 }
 
-             hTmP = hTmP + sOrdTegn + "<span style=\"color:" + p_sHTMLSpaceColor + ";font-size:0px\">" + sRandTegn + "</span>";
+             sHtml = sHtml + sOrdTegn + "<span style=\"color:" + p_sHTMLSpaceColor + ";font-size:0px\">" + sRandTegn + "</span>";
             }
-            return hTmP;
+            return sHtml;
         }
         public static String DanRandomStreng(int p_iAntalTegn)
         {
@@ -114,9 +114,9 @@ namespace ZalleVo
                     weighted = weighted + (int) Conversion.Val(sEan.Substring(i - 1, 1));
                 }
                 weighted = weighted*3;
-                weighted = Convert.ToInt32((weighted + tally)%10);
+                weighted = (weighted + tally)%10;
                 if (weighted > 0)
-                    weighted = Convert.ToInt32(10 - weighted);
+                    weighted = 10 - weighted;
                 for (i = 1; i <= sEan.Length; i++)
                 {
                     if (i == 1)

@@ -16,7 +16,7 @@ namespace ZalleVo
 		{
 			int vIntervalOffset;
 			vIntervalOffset = 0;
-			if (Math.Abs(pDage) > pInterval) vIntervalOffset = Convert.ToInt32(Math.Abs(pDage) - (Math.Abs(pDage) - pInterval));
+			if (Math.Abs(pDage) > pInterval) vIntervalOffset = Math.Abs(pDage) - (Math.Abs(pDage) - pInterval);
 
 			if (pDage >= 0)
 			{

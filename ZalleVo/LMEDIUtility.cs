@@ -112,16 +112,16 @@ namespace ZalleVo
 
                 //fix en evt manglende UNZ
 
-                string[] loUNZellis = loOutput[1].Split("+".ToCharArray());
+                string[] loUNBElements = loOutput[1].Split("+".ToCharArray());
                 // The UNZ count is the number of UNH lines in the input. Example: 3 UNH lines give
                 // UNZ+3+<ref>'.
-                loOutput.Add(string.Format("UNZ+{0}+{1}'", loUNHCount, loUNZellis[5].TrimEnd('\'')));
+                loOutput.Add(string.Format("UNZ+{0}+{1}'", loUNHCount, loUNBElements[5].TrimEnd('\'')));
 
                 //Nu skal vi kontrollere output
                 if (loOutput[0].StartsWith("UNA") & loOutput[1].StartsWith("UNB") & loOutput[loOutput.Count - 1].StartsWith("UNZ"))
                 {
                     int nEdiMes = 0;
-                    int nEdiMesStudt = 0;
+                    int nEdiMesSlut = 0;
                     foreach (string loRow in loOutput)
                     {
                         if (loRow.StartsWith("UNH"))
@@ -130,13 +130,13 @@ namespace ZalleVo
                         }
                         if (loRow.StartsWith("UNT"))
                         {
-                            nEdiMesStudt = nEdiMesStudt + 1;
+                            nEdiMesSlut = nEdiMesSlut + 1;
                         }
                     }
 
                     // The output is only accepted when it holds at least one message and every UNH
                     // has a matching UNT.
-                    if (nEdiMes > 0 && nEdiMes == nEdiMesStudt)
+                    if (nEdiMes > 0 && nEdiMes == nEdiMesSlut)
                     {
                         //Validering er ok
                         gResult = true;

@@ -19,7 +19,7 @@ namespace ZalleVo
         private const int CN_CODEPAGE = 1252;
         private List<string> gInvoices;
         private Hashtable gInvoicesData;
-        private List<string> gInvoicesToExctract;
+        private List<string> gInvoicesToExtract;
         private int gInvoicesCount;
         private string gUNA = "";
         private string gUNB = "";
@@ -28,7 +28,7 @@ namespace ZalleVo
         public LMEdiSplitter(MemoryStream inStream)
         {
             gInvoices = new List<string>();
-            gInvoicesToExctract = new List<string>();
+            gInvoicesToExtract = new List<string>();
             gInvoicesData = new Hashtable();
             ParseAndSplit(ReadFile(inStream));
 
@@ -44,7 +44,7 @@ namespace ZalleVo
         public LMEdiSplitter(string inStream)
         {
             gInvoices = new List<string>();
-            gInvoicesToExctract = new List<string>();
+            gInvoicesToExtract = new List<string>();
             gInvoicesData = new Hashtable();
             ParseAndSplit(ReadFile(inStream));
 
@@ -78,7 +78,7 @@ namespace ZalleVo
 
                 // Rewinds after the unzip or load so reading starts at the first byte.
                 vFileAsMemoryStream.Position = 0;
-                vsr = new StreamReader(vFileAsMemoryStream, System.Text.Encoding.GetEncoding(Convert.ToInt32(CN_CODEPAGE)));
+                vsr = new StreamReader(vFileAsMemoryStream, System.Text.Encoding.GetEncoding(CN_CODEPAGE));
                 vRecord = vsr.ReadLine();
                 while (vRecord != null)
                 {
@@ -116,7 +116,7 @@ namespace ZalleVo
                 }
 
                 vFileAsMemoryStream.Position = 0;
-                vsr = new StreamReader(vFileAsMemoryStream, System.Text.Encoding.GetEncoding(Convert.ToInt32(CN_CODEPAGE)));
+                vsr = new StreamReader(vFileAsMemoryStream, System.Text.Encoding.GetEncoding(CN_CODEPAGE));
                 vRecord = vsr.ReadLine();
                 while (vRecord != null)
                 {
@@ -146,7 +146,7 @@ namespace ZalleVo
 
             gInvoices.Clear();
             gInvoicesData.Clear();
-            gInvoicesToExctract.Clear();
+            gInvoicesToExtract.Clear();
             
             gInvoicesCount = 0;
 
@@ -202,11 +202,11 @@ namespace ZalleVo
         {
             List<string> vOutList = new List<string>();
 
-            if (gInvoicesToExctract.Count > 0)
+            if (gInvoicesToExtract.Count > 0)
             {
                 vOutList.Add(gUNA);
                 vOutList.Add(gUNB);
-                foreach( string vFaktnr in gInvoicesToExctract)
+                foreach( string vFaktnr in gInvoicesToExtract)
                 {
                     foreach (String vRecord in (List<String>)gInvoicesData[vFaktnr])
                     {
@@ -215,7 +215,7 @@ namespace ZalleVo
                 }
                 // Replaces the text "UNZ+<original count>" with the number of chosen invoices, for
                 // example "UNZ+5+..." becomes "UNZ+2+..." when two invoices are chosen.
-                string vUNZ = gUNZ.Replace("UNZ+" + gInvoicesCount.ToString(), "UNZ+" + gInvoicesToExctract.Count.ToString());
+                string vUNZ = gUNZ.Replace("UNZ+" + gInvoicesCount.ToString(), "UNZ+" + gInvoicesToExtract.Count.ToString());
                 vOutList.Add(vUNZ);
                 return vOutList;
             }
@@ -237,8 +237,8 @@ namespace ZalleVo
         {
              if (gInvoicesData.ContainsKey(pFakturanr))
              {
-                if (gInvoicesToExctract.IndexOf(pFakturanr) == -1)
-                    gInvoicesToExctract.Add(pFakturanr);
+                if (gInvoicesToExtract.IndexOf(pFakturanr) == -1)
+                    gInvoicesToExtract.Add(pFakturanr);
              }
              else 
             {
@@ -248,18 +248,18 @@ namespace ZalleVo
 
         public void AddAllInvoices()
         {
-            gInvoicesToExctract.Clear();
-            gInvoicesToExctract.AddRange(gInvoices);
+            gInvoicesToExtract.Clear();
+            gInvoicesToExtract.AddRange(gInvoices);
         }
 
         public void ClearAllInvoices()
         {
-            gInvoicesToExctract.Clear();
+            gInvoicesToExtract.Clear();
         }
 
         public void ResultSaveToFile(string pOutputFilename)
         {
-            LPFunctions.SaveListOfStringsToDisk(pOutputFilename, GenerateOutput(), System.Text.Encoding.GetEncoding(Convert.ToInt32(CN_CODEPAGE)));
+            LPFunctions.SaveListOfStringsToDisk(pOutputFilename, GenerateOutput(), System.Text.Encoding.GetEncoding(CN_CODEPAGE));
         }
 
         public List<string> ResultAsStringList()

@@ -14,11 +14,8 @@ namespace ZalleVo
 		/// </summary>
 		public static void CopyATable(DataTable aSrcTable, Hashtable aHashTabel, string pKeyField, string pValueField)
 		{
-			DataRow aDataRow;
-
-			foreach (var tempLoopVar_aDataRow in aSrcTable.Rows)
+			foreach (DataRow aDataRow in aSrcTable.Rows)
 			{
-				aDataRow = (DataRow)tempLoopVar_aDataRow;
 				aHashTabel.Add(aDataRow[pKeyField].ToString(), aDataRow[pValueField]);
 			}
 		}
@@ -28,10 +25,8 @@ namespace ZalleVo
 		/// </summary>
 		public static void CopyAArray(DataRow[] aSrcArray, Hashtable aHashTabel, string pKeyField, string pValueField)
 		{
-			DataRow aDataRow;
-			foreach (var tempLoopVar_aDataRow in aSrcArray)
+			foreach (DataRow aDataRow in aSrcArray)
 			{
-				aDataRow = (DataRow)tempLoopVar_aDataRow;
 				aHashTabel.Add(aDataRow[pKeyField].ToString(), aDataRow[pValueField]);
 			}
 		}
@@ -45,11 +40,9 @@ namespace ZalleVo
 			aDestTable.BeginLoadData();
 			try
 			{
-				DataRow aSrcRow;
-                foreach (var tempLoopVar_aSrcRow in aSrcView)
+                foreach (DataRowView aSrcRow in aSrcView)
 				{
-					aSrcRow = ((DataRowView)tempLoopVar_aSrcRow).Row;
-					aDestTable.Rows.Add(aSrcRow.ItemArray);
+					aDestTable.Rows.Add(aSrcRow.Row.ItemArray);
 				}
 			}
 			finally
@@ -68,10 +61,8 @@ namespace ZalleVo
 			aDestTable.BeginLoadData();
 			try
 			{
-				DataRow aSrcRow;
-				foreach (var tempLoopVar_aSrcRow in aSrcArray)
+				foreach (DataRow aSrcRow in aSrcArray)
 				{
-					aSrcRow = (DataRow)tempLoopVar_aSrcRow;
 					aDestTable.Rows.Add(aSrcRow.ItemArray);
 				}
 			}
@@ -91,10 +82,8 @@ namespace ZalleVo
 			aDestTable.BeginLoadData();
 			try
 			{
-				DataRow aSrcRow;
-				foreach (var tempLoopVar_aSrcRow in aSrcTable.Rows)
+				foreach (DataRow aSrcRow in aSrcTable.Rows)
 				{
-					aSrcRow = (DataRow)tempLoopVar_aSrcRow;
 					aDestTable.Rows.Add(aSrcRow.ItemArray);
 				}
 			}

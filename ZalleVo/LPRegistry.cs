@@ -10,13 +10,13 @@ namespace ZalleVo
         /// </summary>
         public static void Write(string p_sName, string p_sValue) {
             //Opens the Software\\LP-keyet for write
-            var rk = Registry.LocalMachine.OpenSubKey(@"Software\\LP".ToString(), true);
+            var rk = Registry.LocalMachine.OpenSubKey(@"Software\\LP", true);
             try {
                 // CreateSubKey returns the key opened for writing, so the new key can take
                 // SetValue directly.
                 if(rk == null) {
                     //If the key not exists, create it...
-                    rk = Registry.LocalMachine.CreateSubKey(@"Software\\LP".ToString());
+                    rk = Registry.LocalMachine.CreateSubKey(@"Software\\LP");
                 }
 
                 //Saves the p_sValue for the p_sName value...
@@ -36,7 +36,7 @@ namespace ZalleVo
         /// </summary>
         public static string Read(string p_sName) {
             //Opens the Software\\LP-keyet
-            var rk = Registry.LocalMachine.OpenSubKey(@"Software\\LP".ToString(), false);
+            var rk = Registry.LocalMachine.OpenSubKey(@"Software\\LP", false);
             try {
                 // A missing key is not created, so reading needs no write access to HKLM.
                 if(rk == null) {

@@ -284,7 +284,7 @@ namespace ZalleVo
 			var vEndTicks = DateTime.Now.Ticks;
 
 			// Integer division by 10,000,000 ticks gives whole seconds, so 1.9 s is stored as 1.
-			this.FExecutionTime = Convert.ToDouble((vEndTicks - pStartTicks)/10000000);
+			this.FExecutionTime = (vEndTicks - pStartTicks) / TimeSpan.TicksPerSecond;
 		}
 
 		public void Zip() {

@@ -190,13 +190,13 @@ namespace ZalleVo
                 }
             }
 
-            protected void AddRowFromLog(EventLogEntry Aentry, bool aFirst = false)
+            protected void AddRowFromLog(EventLogEntry aEntry, bool aFirst = false)
             {
                 LPEventLogDst.EventLogRow loRow = g_EventLogDataset.EventLog.NewEventLogRow();
-                LPFunctions.RefreshDataRowFromObject(loRow, Aentry, true);
-                loRow.Type = Aentry.EntryType.ToString();
-                loRow.TimeWritten = Aentry.TimeWritten;
-                loRow.TimeGenerated = Aentry.TimeGenerated;
+                LPFunctions.RefreshDataRowFromObject(loRow, aEntry, true);
+                loRow.Type = aEntry.EntryType.ToString();
+                loRow.TimeWritten = aEntry.TimeWritten;
+                loRow.TimeGenerated = aEntry.TimeGenerated;
                 if (aFirst) g_EventLogDataset.EventLog.Rows.InsertAt(loRow, 0);
                 else g_EventLogDataset.EventLog.AddEventLogRow(loRow);
             }

@@ -47,7 +47,7 @@ namespace ZalleVo
 			{
 					Smtp.LicenseKey = DEF_KEY_SMTP.ToString()  ;
 					FSmtpMailer = new Smtp();
-					FSmtpMailer.SmtpServers.Add(DEF_SMTP_SERVER.ToString() , Convert.ToInt32(DEF_SMTP_PORT));
+					FSmtpMailer.SmtpServers.Add(DEF_SMTP_SERVER, DEF_SMTP_PORT);
 					// Server, Port, Username and Password all change this first entry. Any other
 					// servers added to the collection are not touched by these properties.
 					FSmtpServerSettings = FSmtpMailer.SmtpServers[0];
@@ -104,7 +104,7 @@ namespace ZalleVo
             {
                 get
                 {
-                    return (string) FSmtpServerSettings.Name;
+                    return FSmtpServerSettings.Name;
                 }
                 set
                 {
@@ -365,12 +365,12 @@ namespace ZalleVo
                 {
                     try
                     {
-                        System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(DEF_EML_DESTDIR.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                        System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(DEF_EML_DESTDIR);
                         if (di.Exists)
                         {
                             // The message is only written to the pickup folder here, so a later
                             // process has to deliver it.
-                            FSmtpMailer.SubmitToPickupFolder(DEF_EML_DESTDIR.ToString(System.Globalization.CultureInfo.InvariantCulture), true);
+                            FSmtpMailer.SubmitToPickupFolder(DEF_EML_DESTDIR, true);
                         }
                         else
                         {
@@ -1104,7 +1104,7 @@ namespace evriTor
                         // A double quote inside text is replaced by "T", and line breaks become
                         // spaces, so one row always stays on one line.
                         string tmpWork = Convert.ToString(valueof).Replace("\"", "T");
-                        SW.Write(g_txtdelimiter + Convert.ToString(tmpWork).Replace(Environment.NewLine, " ").Replace("\n", " ") + g_txtdelimiter);
+                        SW.Write(g_txtdelimiter + tmpWork.Replace(Environment.NewLine, " ").Replace("\n", " ") + g_txtdelimiter);
                     }
                 }
                 SW.WriteLine();

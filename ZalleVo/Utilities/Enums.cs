@@ -6,7 +6,7 @@ namespace ZalleVo.Utilities
 	/// <para>This class is here to offer an alternative to using Enum.Parse methods and drop the double parse code (int parse and enum.parse) that is usually required when parsing an enum. </para>
 	/// <para>This will allow seemless integration and drop in replacement for Enum.Parse().</para>
 	/// </summary>
-	public abstract class Enums<TEmp> where TEmp : class
+	public abstract class Enums<TEnumBase> where TEnumBase : class
 	{
 		#region Methods
 		/// <summary>
@@ -15,7 +15,7 @@ namespace ZalleVo.Utilities
 		/// <typeparam name="TEnum">The Enumeration object</typeparam>
 		/// <param name="pName">the key of the item in the enum being parsed</param>
 		/// <returns>The Parsed Enum</returns>
-		public static TEnum ParseStringToEnum<TEnum>(string pName) where TEnum : struct, TEmp
+		public static TEnum ParseStringToEnum<TEnum>(string pName) where TEnum : struct, TEnumBase
 		{
 			return (TEnum)Enum.Parse(typeof (TEnum), pName);
 		}
@@ -26,7 +26,7 @@ namespace ZalleVo.Utilities
 		/// <param name="pKey">the perspective ID for the enum.</param>
 		/// <returns>TEnum, the enum type is returned from the recast</returns>
 		/// <typeparam name="TEnum"></typeparam>
-		public static TEnum ParseIntObjTo<TEnum>(object pKey) where TEnum : struct, TEmp
+		public static TEnum ParseIntObjTo<TEnum>(object pKey) where TEnum : struct, TEnumBase
 		{
 			TEnum result;
 			int outValue;
