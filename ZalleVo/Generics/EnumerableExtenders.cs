@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-namespace ZalleVo.Genrics
+namespace ZalleVo.Generics
 {
     internal static class EnumerableExtenders
     {
