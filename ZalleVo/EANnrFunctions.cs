@@ -115,10 +115,10 @@ namespace ZalleVo
             }
             else
             {
-                vSum1 = System.Convert.ToInt64(vSum);
+                vSum1 = vSum;
             }
 
-            vCheckCifferLong = vSum1 - (int)vSum;
+            vCheckCifferLong = vSum1 - vSum;
             return vCheckCifferLong.ToString();
         }
     }

@@ -85,23 +85,23 @@ namespace ZalleVo
         {
             // The target size always fills pMaxWidth or pMaxHeight, so smaller images are enlarged
             // as well as larger ones shrunk. A zero height makes the ratio infinite or NaN.
-            int lDestHeigth = pOriginalImage.Height;
+            int lDestHeight = pOriginalImage.Height;
             int lDestWidth = pOriginalImage.Width;
 
-            double lImagaRatio = (double)lDestWidth / (double)lDestHeigth;
+            double lImageRatio = (double)lDestWidth / (double)lDestHeight;
 
             int lNewWidth = pMaxWidth;
             // Height follows the aspect ratio of the fitted width. Example: 4000x3000 into 800x800
             // gives ratio 1.333, height 600, which fits. Convert.ToInt16 rounds and throws
             // OverflowException above 32767.
-            int lNewHeight = Convert.ToInt16(lNewWidth / lImagaRatio);
+            int lNewHeight = Convert.ToInt16(lNewWidth / lImageRatio);
 
             // When the width-driven height is too tall, height is pinned instead. Example:
             // 3000x4000 into 800x800 gives height 1067, so height becomes 800 and width 600.
             if (lNewHeight > pMaxHeight)
             {
                 lNewHeight = pMaxHeight;
-                lNewWidth = Convert.ToInt16(lNewHeight * lImagaRatio);
+                lNewWidth = Convert.ToInt16(lNewHeight * lImageRatio);
             }
             // The new bitmap keeps the source pixel format; Graphics.FromImage throws for indexed
             // formats such as 8-bit palette images.

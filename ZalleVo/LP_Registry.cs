@@ -12,14 +12,14 @@ namespace ZalleVo
 		{
 			RegistryKey oRegKey;
 			//
-			string Path1 = @"Software\\" + p_sSoftwareName;
+			string sKeyPath = @"Software\\" + p_sSoftwareName;
             
-			oRegKey = Registry.LocalMachine.OpenSubKey(Path1, true);
+			oRegKey = Registry.LocalMachine.OpenSubKey(sKeyPath, true);
 			try
 			{
 				if(oRegKey == null)
 				{
-					oRegKey = Registry.LocalMachine.CreateSubKey(Path1);
+					oRegKey = Registry.LocalMachine.CreateSubKey(sKeyPath);
 				}
 				//
 				oRegKey.SetValue( p_sName , p_sValue);
@@ -42,9 +42,9 @@ namespace ZalleVo
 			RegistryKey oRegKey;
 			string retval; 
 			//
-			string Path1 = @"Software\\" + p_sSoftwareName;
+			string sKeyPath = @"Software\\" + p_sSoftwareName;
 			//
-			oRegKey = Registry.LocalMachine.OpenSubKey( Path1, false);	
+			oRegKey = Registry.LocalMachine.OpenSubKey( sKeyPath, false);	
 			try
 			{
 				if(oRegKey==null)
